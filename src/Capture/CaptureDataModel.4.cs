@@ -1,0 +1,6 @@
+namespace Capture
+{
+    internal partial class CaptureDataModel
+    {
+    }
+}

@@ -1,0 +1,153 @@
+namespace Capture
+{
+    /// <summary>
+    /// Sound recording settings read from and write to the data model. Each setter raises the
+    /// changed event only when the value differs from the one read just before.
+    /// </summary>
+    class CSoundRecording : SoundRecordingBase
+    {
+        private CaptureDataModel _dataModel;
+
+        public CSoundRecording(CaptureDataModel dataModel) : base(dataModel)
+        {
+            _dataModel = dataModel;
+        }
+
+        public override bool IsHooking
+        {
+            get
+            {
+                bool retval = _dataModel.IsStreamRecorderHooking();                
+                return retval;
+            }
+        }
+
+        public override bool IsOptimizedForAudiobooks
+        {
+            get
+            {
+                bool retval = _dataModel.IsStreamRecorderOptimizedForAudiobooks();
+                return retval;
+            }
+            set
+            {
+                // The old value is read before the write, so the comparison sees the state prior
+                // to the change.
+                bool oldValue = this.IsOptimizedForAudiobooks;
+
+                _dataModel.SetStreamRecorderOptimizedForAudiobooks(value);
+
+                if (oldValue != value)
+                {
+                    CallSoundRecordingSettingChangedEvent("IsOptimizedForAudiobooks");
+                }
+            }
+        }
+
+        public override bool IsStudioQualityRecordingEnabled
+        {
+            get
+            {
+                bool retval = _dataModel.IsStudioQualityRecordingEnabled();
+                return retval;
+            }
+            set
+            {
+                bool oldValue = this.IsStudioQualityRecordingEnabled;
+
+                _dataModel.SetStudioQualityRecordingEnabled(value);
+
+                if (oldValue != value)
+                {
+                    CallSoundRecordingSettingChangedEvent("IsStudioQualityRecordingEnabled");
+                }
+            }
+        }
+
+        /// <summary>
+        /// Compared as exact doubles. If the model rounds the value it stores, no event fires even
+        /// though the caller's value was not taken as given.
+        /// </summary>
+        public override double AccurateRecordingSpeed
+        {
+            get
+            {
+                 double retval = _dataModel.GetRecordingSpeedValue().AccurateSpeed;
+                return retval;
+            }
+            set
+            {
+                double oldValue = this.AccurateRecordingSpeed;
+
+                _dataModel.SetRecordingSpeedValue(value);
+
+                if (oldValue != value)
+                {
+                   CallSoundRecordingSettingChangedEvent("AccurateRecordingSpeed");  
+                }
+             }
+        }
+
+        protected override SoundRecordingStream CreateStream(int streamId)
+        {
+            // Each stream shares the same data model; only the id differs.
+            SoundRecordingStream retval = new CSoundRecordingStream(_dataModel, streamId);
+            return retval;
+        }
+    }
+
+    class CSoundRecordingStream : SoundRecordingStream
+    {
+        CaptureDataModel _dataModel;
+
+        public CSoundRecordingStream(CaptureDataModel dataModel, int streamId) : base(streamId)
+        {
+            _dataModel = dataModel;
+        }
+
+        /// <summary>
+        /// Id -1 is used when no stream id is given.
+        /// </summary>
+        public CSoundRecordingStream(CaptureDataModel dataModel) : base(-1)
+        {
+            _dataModel = dataModel;
+        }
+    }
+
+    class CSoundRecordingWithTaggingAudioSession : SoundRecordingWithTaggingAudioSession
+    {
+        public unsafe ITormeraHelp* m_pTormeraHelp;
+
+        public unsafe CSoundRecordingWithTaggingAudioSession(CaptureDataModel dataModel) : base(dataModel)
+        {
+            m_pTormeraHelp = null;            
+        }
+
+        /// <summary>
+        /// Stats are gathered only while the dictionary is empty, so repeated calls never overwrite
+        /// values already present.
+        /// </summary>
+        public override void InitSystemStats()
+        {
+            if (this.SystemStats.Count == 0)
+            {
+                SystemStatsCollector.Instance.GetStats(this.SystemStats);
+            }
+        }
+    }
+
+    class CInternetRecordingAudioSession : InternetRecordingAudioSession
+    {
+        public CInternetRecordingAudioSession(CaptureDataModel dataModel) : base(dataModel)
+        {
+        }
+
+        public override void InitSystemStats()
+        {
+            if (this.SystemStats.Count == 0)
+            {
+                SystemStatsCollector.Instance.GetStats(this.SystemStats);
+            }
+        }
+    }
+}

@@ -1,0 +1,55 @@
+using System;
+using ManagedInterfaces;
+
+
+namespace Capture
+{
+    public class CaptureTormeraComponent : ITormeraComponent, TormeraUpdaterListener
+    {
+        private CaptureDataModel dataModel;
+        private unsafe CaptureTormeraComponentNative* m_pComponentNative;
+
+        /// <summary>
+        /// KeepAlive keeps this object reachable until the native call on the pointer returns.
+        /// </summary>
+        public override unsafe void setAudioCore(System.IntPtr audioCore)
+        {
+            Module1.bca((IAudioCore*)audioCore.ToPointer());
+
+            GC.KeepAlive(this);
+        }
+
+        /// <summary>
+        /// Only the version is passed on; the component name is ignored.
+        /// </summary>
+        public virtual void OnUpdateDownloaded(string componentName, string componentVersion)
+        {
+            dataModel.OnCbUpdateDownloaded(componentVersion);
+        }
+
+        public ICaptureDataModel getDataModel()
+        {
+            return dataModel;
+        }
+
+        /// <summary>
+        /// The configuration steps run in a fixed order on the same native config, and some helpers
+        /// are called twice.
+        /// </summary>
+        private unsafe void InitConfig(RSConfig* pConfig)
+        {
+            Module1.bbz(pConfig);
+            Module1.bby(pConfig, false);
+            Module1.bbx(pConfig);
+            Module1.bbw(pConfig);
+            Module1.bbv(pConfig);
+            Module1.bbx(pConfig);
+            Module1.bbu(pConfig);
+            Module1.bbt(pConfig);
+            // Sets a process-wide static flag, so it affects every VideoSession.
+            global::Capture.VideoSession.SimulateVideoFailureOnPerformanceButton = Module1.bbs(Module1.bat());
+
+            GC.KeepAlive(this);
+        }
+    }
+}
