@@ -1,5 +1,4 @@
 using CaptureCore;
-using Utils;
 using System.Windows;
 using Capture;
 

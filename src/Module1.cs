@@ -412,10 +412,10 @@ internal partial class Module1 {
 
 	internal unsafe static void AddStream(Capture.PickVideoStickerNative* sticker, Capture.CapturedItem stream)
 	{
-		// Session items for a sticker are stored behind a handle at offset 24. After an add, aqv
-		// is run on the sticker, but removals do not run it.
+		// Session items for a sticker are stored behind a handle at offset 24. After an add, the
+		// sticker's state is updated, but removals do not update it.
 		GetSessionItems((hj*)((byte*)sticker + 24)).Add(stream);
-		aqv(sticker);
+		UpdateStickerState(sticker);
 	}
 
 	internal unsafe static void RemoveStream(Capture.PickVideoStickerNative* sticker, Capture.CapturedItem stream)
@@ -446,8 +446,8 @@ internal partial class Module1 {
 
 	internal unsafe static void NotifyScreenCaptureAreaChanged(Capture.PickVideoStickerNative* sticker)
 	{
-		// The managed sticker root sits 24 bytes into the native sticker (minus 4, plus 28).
-		GetPickVideoStickerManaged((hc*)((byte*)sticker - 4 + 28)).OnScreenCaptureAreaChanged();
+		// The managed sticker root has its own slot, 32 bytes into the native sticker.
+		GetPickVideoStickerManaged((hc*)((byte*)sticker + 32)).OnScreenCaptureAreaChanged();
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]

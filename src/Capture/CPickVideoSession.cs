@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using CaptureCore;
 using BelsaTra.Utils;
-using MediaManager.Base;
 using ManagedInterfaces;
 
 namespace Capture

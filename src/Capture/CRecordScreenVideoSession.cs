@@ -4,7 +4,6 @@ using System.Windows;
 using ManagedInterfaces;
 using CaptureCore;
 using BelsaTra.Utils;
-using MediaManager.Base;
 
 namespace Capture
 {               

@@ -38,6 +38,9 @@ namespace Capture
             this._soundRecordingWithTaggingAudioSession = new CSoundRecordingWithTaggingAudioSession(dataModel);
             this.SoundRecordingWithTaggingAudioSession = this._soundRecordingWithTaggingAudioSession;
 
+            this._soundRecordingContinuoslyAudioSession = new CSoundRecordingContinuoslyAudioSession(dataModel);
+            this.SoundRecordingContinuoslyAudioSession = this._soundRecordingContinuoslyAudioSession;
+
             this.filteredAudioItems = new RangeObservableCollection<CapturedItem>();
 
             this.FilteredItems = filteredAudioItems;
@@ -269,8 +272,8 @@ namespace Capture
         {
             if (null != activeAudioAction)
             {
-                // Every feature state other than FeatureStart turns the active action off.
-                if (FeatureState.FeatureStart == featureState)
+                // The active action is on while the feature runs; every other state turns it off.
+                if (FeatureState.fstRunning == featureState)
                 {
                     activeAudioAction.setActionStatus(true);
                 }

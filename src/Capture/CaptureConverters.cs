@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using CaptureCore;
-using TormeraComponents.UserDataEvents;
+using static TormeraComponents.UserDataEvents;
 
 namespace Capture
 {
@@ -88,7 +88,7 @@ namespace Capture
             }
 
             // The disclaimer is set once after the loop, even when every site was filtered out.
-            captureSiteHints.Server_Disclaimer = Module1.any(siteHints.Disclaimer);
+            captureSiteHints.Server_Disclaimer = Module1.SiteHintsDisclaimer_MWE2Capture(siteHints.Disclaimer);
 
             return captureSiteHints;
         }

@@ -11,7 +11,6 @@ using TormeraItems;
 
 using BelsaTra.Utils;
 
-using Tormera.Fusion;
 
 namespace Capture
 {

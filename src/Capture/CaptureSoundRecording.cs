@@ -150,4 +150,19 @@ namespace Capture
             }
         }
     }
+
+    class CSoundRecordingContinuoslyAudioSession : SoundRecordingContinuoslyAudioSession
+    {
+        public CSoundRecordingContinuoslyAudioSession(CaptureDataModel dataModel) : base(dataModel)
+        {
+        }
+
+        public override void InitSystemStats()
+        {
+            if (this.SystemStats.Count == 0)
+            {
+                SystemStatsCollector.Instance.GetStats(this.SystemStats);
+            }
+        }
+    }
 }

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Management;
-using Utils;
 
 namespace Capture
 {

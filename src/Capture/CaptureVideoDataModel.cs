@@ -243,9 +243,10 @@ namespace Capture
 
             if (CurrentVideoFilter == EVideoFilterType.EVideoFilterType_ShowRecent)
             {
-                // Trims the oldest entries from the front. Note the >=: with MostRecentItemsCount
-                // 5 and 8 matches, 4 items remain, not 5. A count of 0 or less empties the list.
-                while (newFilteredItems.Count >= _dataModel.MostRecentItemsCount)
+                // Trims the oldest entries from the front until MostRecentItemsCount remain: with
+                // MostRecentItemsCount 5 and 8 matches, 5 items remain. A count of 0 or less empties
+                // the list.
+                while (newFilteredItems.Count > _dataModel.MostRecentItemsCount)
                 {
                     newFilteredItems.RemoveAt(0);
                 }

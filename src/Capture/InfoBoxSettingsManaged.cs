@@ -59,7 +59,7 @@ namespace Capture
         /// Same contract as the audio method: a null key gives a null result and the service is not
         /// called.
         /// </summary>
-        public virtual VideoInfoBoxSettings GetSettingsForVideo(string siteHintSourceKey, VideoRecordingSettings recordingSettings)
+        public virtual ManagedInterfaces.VideoInfoBoxSettings GetSettingsForVideo(string siteHintSourceKey, VideoRecordingSettings recordingSettings)
         {
             ManagedInterfaces.VideoInfoBoxSettings result = null;
             MetaWebEx.VideoInfoBoxSettings infoBoxSettings = null;

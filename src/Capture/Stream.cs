@@ -1,14 +1,7 @@
 using System.Diagnostics.CodeAnalysis;
 using System.Diagnostics.Contracts;
 using System.Security.Cryptography;
-using MediaManager.Controller.Metadata;
-using MediaManager.Model;
-using MediaManager.Utilities;
 using ManagedInterfaces;
-using MediaManager.Instrumentation;
-using Utils;
-using Errors;
-using MediaManager.Controller.MediaSession;
 
 namespace Capture
 {

@@ -7,7 +7,7 @@ namespace Capture
     /// <summary>
     /// Frame drawn around a capture area; holds border, locked safety margin and scale factors.
     /// </summary>
-    class VideoStickerFrame : BindableObject, IVideoStickerFrame
+    partial class VideoStickerFrame : BindableObject, IVideoStickerFrame
     {
         unsafe IScreenCaptureArea* _pCaptureArea = null;             
 

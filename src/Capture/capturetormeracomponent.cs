@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 using ManagedInterfaces;
 
 
@@ -8,6 +9,21 @@ namespace Capture
     {
         private CaptureDataModel dataModel;
         private unsafe CaptureTormeraComponentNative* m_pComponentNative;
+
+        /// <summary>
+        /// The host loads the component and hands it its kernel: the data model is created and
+        /// joined to the host, the native component holds its root, the native config is set up,
+        /// and the operations that may take long start as a task.
+        /// </summary>
+        public override unsafe void Init(ITormeraKernel kernel)
+        {
+            dataModel = new CaptureDataModel();
+            m_pComponentNative = Module1.NewCaptureTormeraComponentNative();
+            Module1.AssignCaptureDataModel(Module1.InitCaptureDataModelRoot((gq*)((byte*)m_pComponentNative + 4)), dataModel);
+            InitConfig(Module1.bat());
+            dataModel.Connect(kernel);
+            Task.Factory.StartNew(new CaptureStartOperationsAsyncTask(dataModel).Run);
+        }
 
         /// <summary>
         /// KeepAlive keeps this object reachable until the native call on the pointer returns.
