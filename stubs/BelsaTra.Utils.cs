@@ -7,18 +7,10 @@ using System.Windows.Threading;
 
 namespace BelsaTra.Utils
 {
-    /// <summary>
-    /// The UI thread's dispatcher: the dispatcher of the thread that first asks for it, which is
-    /// the thread that starts the component.
-    /// </summary>
+    /// <summary>The UI thread's dispatcher: the dispatcher of the thread that starts the component.</summary>
     public static class UIDispatcher
     {
-        static Dispatcher _dispatcher;
-
-        public static Dispatcher Dispatcher
-        {
-            get { return _dispatcher ?? (_dispatcher = Dispatcher.CurrentDispatcher); }
-        }
+        public static Dispatcher Dispatcher { get; set; }
     }
 
     public class RangeObservableCollection<T> : ObservableCollection<T>

@@ -1,6 +1,7 @@
 // Stand-in for the TormeraComponents library. Usage events are telemetry sent to a server; here
 // each event (name and values) is kept in a list, and nothing goes over the network.
 using System.Collections.Generic;
+using System.Linq;
 
 namespace TormeraComponents
 {
@@ -24,6 +25,11 @@ namespace TormeraComponents
             public string Episode { get; set; }
             public int SeasonNr { get; set; }
             public int EpisodeNr { get; set; }
+
+            public override string ToString()
+            {
+                return string.Join(" - ", new[] { Artist, Series, Title }.Where(text => !string.IsNullOrEmpty(text)));
+            }
         }
 
         public class UsageEvent
@@ -33,7 +39,8 @@ namespace TormeraComponents
 
             public override string ToString()
             {
-                return Name + "(" + string.Join(", ", Values) + ")";
+                return Name + "(" + string.Join(", ", Values.Select(value => value is Dictionary<string, string>
+                    ? "{" + string.Join(", ", ((Dictionary<string, string>)value).Select(stat => stat.Key + "=" + stat.Value)) + "}" : value)) + ")";
             }
         }
 

@@ -1,5 +1,7 @@
 using System;
 using System.Threading.Tasks;
+using System.Windows.Threading;
+using BelsaTra.Utils;
 using ManagedInterfaces;
 
 
@@ -17,6 +19,7 @@ namespace Capture
         /// </summary>
         public override unsafe void Init(ITormeraKernel kernel)
         {
+            UIDispatcher.Dispatcher = Dispatcher.CurrentDispatcher;
             dataModel = new CaptureDataModel();
             m_pComponentNative = Module1.NewCaptureTormeraComponentNative();
             Module1.AssignCaptureDataModel(Module1.InitCaptureDataModelRoot((gq*)((byte*)m_pComponentNative + 4)), dataModel);
