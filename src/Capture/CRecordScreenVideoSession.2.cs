@@ -16,6 +16,9 @@ namespace Capture
 
         public RecordScreenVideoStickerManaged Sticker { get { return _sticker; } }
 
+        /// <summary>The native session, which reports the video it detects.</summary>
+        public unsafe RecordScreenVideoSessionNative* NativeSession { get { return _pSessionNative; } }
+
         /// <summary>Takes back the saved window place (auto detection only), makes the native
         /// session and sets up the sticker on the capture area.</summary>
         public unsafe void Init()

@@ -244,8 +244,8 @@ namespace Capture
             if (CurrentVideoFilter == EVideoFilterType.EVideoFilterType_ShowRecent)
             {
                 // Trims the oldest entries from the front until MostRecentItemsCount remain: with
-                // MostRecentItemsCount 5 and 8 matches, 5 items remain. A count of 0 or less empties
-                // the list.
+                // MostRecentItemsCount 5 and 8 matches, 5 items remain. A count of 0 empties the
+                // list.
                 while (newFilteredItems.Count > _dataModel.MostRecentItemsCount)
                 {
                     newFilteredItems.RemoveAt(0);
