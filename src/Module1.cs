@@ -755,8 +755,8 @@ internal partial class Module1 {
 
 	internal unsafe static void RegisterFacet(std._Facet_base* _This)
 	{
-		// Each node is 8 bytes: a link to the old head followed by the facet. Setting the head
-		// last means the list changes only after the node is fully built.
+		// Each node is a link to the old head followed by the facet (8 bytes with 4-byte pointers).
+		// Setting the head last means the list changes only after the node is fully built.
 		std._Fac_node* node = (std._Fac_node*)@new(8u);
 		bool constructed = false;
 		std._Fac_node* head;
@@ -765,7 +765,7 @@ internal partial class Module1 {
 			if (node != null)
 			{
 				*(std._Fac_node**)node = zj;
-				*(std._Facet_base**)((byte*)node + 4) = _This;
+				*(std._Facet_base**)((byte*)node + sizeof(void*)) = _This;
 				head = node;
 			}
 			else

@@ -127,9 +127,12 @@ unsafe partial class Module1
         Marshal.FreeHGlobal((IntPtr)p);
     }
 
+    /// <summary>Copies bytes; overlapping ranges are copied from the far end first.</summary>
     internal static void* memmove(void* destination, void* source, uint size)
     {
-        Buffer.MemoryCopy(source, destination, size, size);
+        byte* d = (byte*)destination, s = (byte*)source;
+        if (d > s) for (uint i = size; i-- > 0;) d[i] = s[i];
+        else for (uint i = 0; i < size; i++) d[i] = s[i];
         return destination;
     }
 
@@ -256,6 +259,8 @@ unsafe partial class Module1
         if ((flags & 1u) == 0) { r.right = r.left + cx; r.bottom = r.top + cy; }
         WindowRects[(IntPtr)hwnd] = r;
         if (insertAfter == (HWND__*)(-1)) TopmostWindows.Add((IntPtr)hwnd);
+        IntPtr sticker;
+        if (StickerOfWindow.TryGetValue((IntPtr)hwnd, out sticker)) VideoWindowMoved((PickVideoStickerNative*)sticker);
         return 1;
     }
 
@@ -344,8 +349,12 @@ unsafe partial class Module1
         return area;
     }
 
+    /// <summary>The sticker that follows each video window.</summary>
+    internal static readonly Dictionary<IntPtr, IntPtr> StickerOfWindow = new Dictionary<IntPtr, IntPtr>();
+
     // The list: [0] window creator root, [8] item saver root, [16] vector of stickers.
-    // A sticker: [8] its video window, [24] its session items root, [32] its managed sticker root.
+    // A sticker: [8] its video window, [16] its capture area, [24] its session items root, [32]
+    // its managed sticker root.
     static std.hd* Stickers(PickVideoStickerListNative* list) { return (std.hd*)((byte*)list + 16); }
 
     internal static PickVideoStickerListNative* NewPickVideoStickerList() { return (PickVideoStickerListNative*)NativeAlloc(40); }
@@ -375,11 +384,27 @@ unsafe partial class Module1
             AssignPickVideoStickerManaged(InitPickVideoStickerManagedRoot((hc*)((byte*)sticker + 32)), managed);
             tagRECT r;
             if (WindowRects.TryGetValue(videoHwnd, out r))
-                managed.Init(NewScreenCaptureArea(r.left, r.top, r.right - r.left, r.bottom - r.top), 1.0, 1.0);
+            {
+                IScreenCaptureArea* area = NewScreenCaptureArea(r.left, r.top, r.right - r.left, r.bottom - r.top);
+                *(IScreenCaptureArea**)((byte*)sticker + 16) = area;
+                managed.Init(area, 1.0, 1.0);
+                managed.IsAttached = true;
+            }
+            StickerOfWindow[videoHwnd] = (IntPtr)sticker;
             PushBack(stickers, sticker);
         }
         if (!HasStream(sticker, stream)) AddStream(sticker, stream);
         return sticker;
+    }
+
+    /// <summary>The video window moved: the sticker's capture area takes its place.</summary>
+    static void VideoWindowMoved(PickVideoStickerNative* sticker)
+    {
+        CRect r;
+        IScreenCaptureArea* area = *(IScreenCaptureArea**)((byte*)sticker + 16);
+        if (area == null || !GetStickerWindowRect(sticker, &r)) return;
+        area->Left = r.left; area->Top = r.top; area->Width = r.right - r.left; area->Height = r.bottom - r.top;
+        NotifyScreenCaptureAreaChanged(sticker);
     }
 
     static void PushBack(std.hd* vector, PickVideoStickerNative* sticker)
@@ -409,7 +434,7 @@ unsafe partial class Module1
     {
         std.hd* stickers = Stickers(list);
         for (PickVideoStickerNative** p = stickers->First; p != stickers->Last; p++)
-            RemoveStalledStreams(*p, stalledTimeSec);
+            if (HasStreams(*p)) RemoveStalledStreams(*p, stalledTimeSec);
     }
 
     /// <summary>Closes the stickers: each is emptied and cleaned up.</summary>
@@ -430,6 +455,8 @@ unsafe partial class Module1
         {
             FreeSessionItemsRoot((hj*)((byte*)*p + 24));
             FreePickVideoStickerManagedRoot((hc*)((byte*)*p + 32));
+            StickerOfWindow.Remove((IntPtr)GetStickerWindowHandle(*p));
+            delete(*(void**)((byte*)*p + 16));
             delete(*p);
         }
         DestroyStickerVector(stickers);
