@@ -48,8 +48,7 @@ namespace TormeraItems
             {
                 if (_activityState == value) return;
                 _activityState = value;
-                LastStateChange = DateTime.Now;
-                foreach (var listener in _activityListeners.ToArray()) listener.OnActivityStateChanged();
+                Changed(_activityListeners, listener => listener.OnActivityStateChanged());
             }
         }
 
@@ -60,9 +59,14 @@ namespace TormeraItems
             {
                 if (_processingState == value) return;
                 _processingState = value;
-                LastStateChange = DateTime.Now;
-                foreach (var listener in _processingListeners.ToArray()) listener.OnProcessingStateChanged();
+                Changed(_processingListeners, listener => listener.OnProcessingStateChanged());
             }
+        }
+
+        void Changed(List<ActivityNotifier.IStateChangeListener> listeners, Action<ActivityNotifier.IStateChangeListener> tell)
+        {
+            LastStateChange = DateTime.Now;
+            foreach (var listener in listeners.ToArray()) tell(listener);
         }
 
         public bool IsDownloading
