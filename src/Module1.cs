@@ -677,11 +677,13 @@ internal partial class Module1 {
 			return "N/A";
 		}
 		ManagementObjectSearcher searcher = null;
+		ManagementObjectCollection results = null;
 		ManagementObjectCollection.ManagementObjectEnumerator enumerator = null;
 		try
 		{
 			searcher = new ManagementObjectSearcher(string.Concat("SELECT * FROM ", wmiObject));
-			enumerator = searcher.Get().GetEnumerator();
+			results = searcher.Get();
+			enumerator = results.GetEnumerator();
 			try
 			{
 				// Only the first instance returned is read. No instances, or an exception passed
@@ -704,6 +706,17 @@ internal partial class Module1 {
 		catch (Exception ex)
 		{
 			avd(ex);
+		}
+		finally
+		{
+			if (results != null)
+			{
+				results.Dispose();
+			}
+			if (searcher != null)
+			{
+				searcher.Dispose();
+			}
 		}
 		return "N/A";
 	}

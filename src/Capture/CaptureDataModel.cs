@@ -442,11 +442,15 @@ namespace Capture
 
         public virtual void StopOrFinalizeItem(CapturedItem stream, IntPtr parentHwnd)
         {
-            // The user-stop flag is set even if the user then cancels the prompt with None.
-            stream.IsStoppedByUser = true;
             CapturedItemAction action = AskForCancelOrFinalize(parentHwnd);
 
-            DoActionForCaptureItem(stream, action);
+            // When the user dismisses the prompt, None comes back: the item is not touched and
+            // not flagged as stopped by the user.
+            if (CapturedItemAction.cap_act_None != action)
+            {
+                stream.IsStoppedByUser = true;
+                DoActionForCaptureItem(stream, action);
+            }
         }
 
         /// <summary>
