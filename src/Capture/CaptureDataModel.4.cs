@@ -1,6 +1,0 @@
-namespace Capture
-{
-    internal partial class CaptureDataModel
-    {
-    }
-}
