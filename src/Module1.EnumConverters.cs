@@ -10,13 +10,13 @@ internal partial class Module1
         return (T)Enum.Parse(typeof(T), value.ToString());
     }
 
-    internal static CaptureSessionMethod anz(MetaWebEx.CaptureMethod method) { return ByName<CaptureSessionMethod>(method); }
+    internal static CaptureSessionMethod CaptureMethod_MWE2Capture(MetaWebEx.CaptureMethod method) { return ByName<CaptureSessionMethod>(method); }
 
-    internal static MovieNameQuality aoa(MetaWebEx.MovieNameQuality quality) { return ByName<MovieNameQuality>(quality); }
+    internal static MovieNameQuality MovieNameQuality_MWE2Capture(MetaWebEx.MovieNameQuality quality) { return ByName<MovieNameQuality>(quality); }
 
-    internal static PlayerType aob(MetaWebEx.PlayerType playerType) { return ByName<PlayerType>(playerType); }
+    internal static PlayerType PlayerType_MWE2Capture(MetaWebEx.PlayerType playerType) { return ByName<PlayerType>(playerType); }
 
-    internal static UserDataEvents.SaveAudioResult ale(DownloadResult result) { return ByName<UserDataEvents.SaveAudioResult>(result); }
+    internal static UserDataEvents.SaveAudioResult AudioDownloadResult_CaptureToUDE(DownloadResult result) { return ByName<UserDataEvents.SaveAudioResult>(result); }
 
     internal static UserDataEvents.SaveVideoResult DownloadResult_CaptureToUDE(DownloadResult result) { return ByName<UserDataEvents.SaveVideoResult>(result); }
 

@@ -19,25 +19,25 @@ internal partial class Module1 {
 		return (int*)(destination + size);
 	}
 
-	internal static unsafe void* GetUntypedDeleter(boost.detail.gh* e) {
+	internal static unsafe void* GetUntypedDeleter(boost.detail.sp_counted_impl_p* counted) {
 		void* result = null;
 		return result;
 	}
 
-	internal static unsafe void* GetDeleter(boost.detail.gh* e, type_info* A_0) {
+	internal static unsafe void* GetDeleter(boost.detail.sp_counted_impl_p* counted, type_info* type) {
 		void* result = null;
 		return result;
 	}
 
-	internal static unsafe void* GetLocalDeleter(boost.detail.gh* e, type_info* A_0) {
+	internal static unsafe void* GetLocalDeleter(boost.detail.sp_counted_impl_p* counted, type_info* type) {
 		void* result = null;
 		return result;
 	}
 
-	internal static unsafe void DisposeConverter(boost.detail.gh* e) {
+	internal static unsafe void DisposeConverter(boost.detail.sp_counted_impl_p* counted) {
 		// The converter pointer is read from offset 12 of the holder, so this offset must match
 		// the holder's layout.
-		INativeToManagedConverter* converter = *(INativeToManagedConverter**)((byte*)e + 12);
+		INativeToManagedConverter* converter = *(INativeToManagedConverter**)((byte*)counted + 12);
 		delete(converter, 4u);
 	}
 
@@ -51,13 +51,13 @@ internal partial class Module1 {
 		return result;
 	}
 
-	internal unsafe static void delete(void*A_0, void*A_1, c.__clr_placement_new_t A_2)
+	internal unsafe static void delete(void* p, void* place, c.__clr_placement_new_t placement)
 	{
 	}
 
-	internal unsafe static void DestroyFormatString(CFormatString* e)
+	internal unsafe static void DestroyFormatString(CFormatString* formatString)
 	{
-		baz((ATL.fm*)e);
+		DestroyString((ATL.CStringT*)formatString);
 	}
 
 	internal unsafe static void MakePresetTagsDialogTopmost(CPresetTagsForSessionDlg* dialog)
@@ -85,7 +85,7 @@ internal partial class Module1 {
 	{
 		// The data model root sits 4 bytes past the start of the component (minus 4, plus 8). Both
 		// volume handlers depend on that offset.
-		gq* dataModel = (gq*)((byte*)component - 4 + 8);
+		CaptureDataModelRoot* dataModel = (CaptureDataModelRoot*)((byte*)component - 4 + 8);
 		// Mute and volume events both cause a full volume refresh, and the new value is not
 		// forwarded.
 		bool hasDataModel = CaptureDataModelValue(dataModel) != null;
@@ -99,7 +99,7 @@ internal partial class Module1 {
 
 	internal unsafe static void OnVolumeChanged(CaptureTormeraComponentNative* component, int value)
 	{
-		gq* dataModel = (gq*)((byte*)component - 4 + 8);
+		CaptureDataModelRoot* dataModel = (CaptureDataModelRoot*)((byte*)component - 4 + 8);
 		bool hasDataModel = CaptureDataModelValue(dataModel) != null;
 		if (hasDataModel && GetCaptureDataModel(dataModel).VideoDataModel != null)
 		{
@@ -108,7 +108,7 @@ internal partial class Module1 {
 	}
 
 	[SecuritySafeCritical]
-	internal unsafe static Capture.CaptureDataModel GetCaptureDataModel(gq* root)
+	internal unsafe static Capture.CaptureDataModel GetCaptureDataModel(CaptureDataModelRoot* root)
 	{
 		// Each root holds the IntPtr of a GCHandle made by the matching Init method. Reading a
 		// root before Init, or after Free has zeroed it, is not valid.
@@ -117,7 +117,7 @@ internal partial class Module1 {
 	}
 
 	[SecuritySafeCritical]
-	internal unsafe static Capture.CaptureDataModel CaptureDataModelValue(gq* root)
+	internal unsafe static Capture.CaptureDataModel CaptureDataModelValue(CaptureDataModelRoot* root)
 	{
 		GCHandle handle = (GCHandle)(*(IntPtr*)root);
 		return (Capture.CaptureDataModel)handle.Target;
@@ -125,7 +125,7 @@ internal partial class Module1 {
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
-	internal unsafe static gq* AssignCaptureDataModel(gq* root, Capture.CaptureDataModel value)
+	internal unsafe static CaptureDataModelRoot* AssignCaptureDataModel(CaptureDataModelRoot* root, Capture.CaptureDataModel value)
 	{
 		GCHandle handle = (GCHandle)(*(IntPtr*)root);
 		handle.Target = value;
@@ -134,7 +134,7 @@ internal partial class Module1 {
 
 	[SecurityCritical]
 	[DebuggerStepThrough]
-	internal unsafe static void FreeCaptureDataModelRoot(gq* root)
+	internal unsafe static void FreeCaptureDataModelRoot(CaptureDataModelRoot* root)
 	{
 		GCHandle handle = (GCHandle)(*(IntPtr*)root);
 		// The handle is freed first and the slot is then set to zero, so a root that has been
@@ -145,7 +145,7 @@ internal partial class Module1 {
 
 	[DebuggerStepThrough]
 	[SecuritySafeCritical]
-	internal unsafe static gq* InitCaptureDataModelRoot(gq* root)
+	internal unsafe static CaptureDataModelRoot* InitCaptureDataModelRoot(CaptureDataModelRoot* root)
 	{
 		*(IntPtr*)root = (IntPtr)GCHandle.Alloc(null);
 		return root;
@@ -220,11 +220,11 @@ internal partial class Module1 {
 
 	internal unsafe static int ShowStartAppToRecordSoundDialog(CStartAppToRecordSoundFromDlg* dialog)
 	{
-		bct((CXTaskDialog*)dialog, 65533);
-		bbo((CXTaskDialog*)dialog, 212u, uint.MaxValue);
-		bbn((CXTaskDialog*)dialog, 236u);
+		SetMainIcon((CXTaskDialog*)dialog, 65533);
+		SetWindowTitle((CXTaskDialog*)dialog, 212u, uint.MaxValue);
+		SetContent((CXTaskDialog*)dialog, 236u);
 		bbf((CXTaskDialog*)dialog, 0u, 4096u);
-		return bbe((CXTaskDialog*)dialog);
+		return DoModal((CXTaskDialog*)dialog);
 	}
 
 	internal static void ThrowForHResult(int hr)
@@ -243,21 +243,21 @@ internal partial class Module1 {
 
 	internal unsafe static void RegisterStaticCleanup()
 	{
-		_atexit_m(&aol);
+		_atexit_m(&FreeFacetList);
 	}
 
 	internal unsafe static void SetPickVideoStickerWindowCreator(Capture.PickVideoStickerListNative* list, Capture.IPickVideoStickerWindowCreator pickVideoStickerWindowCreator)
 	{
-		AssignPickVideoStickerWindowCreator((hf*)list, pickVideoStickerWindowCreator);
+		AssignPickVideoStickerWindowCreator((PickVideoStickerWindowCreatorRoot*)list, pickVideoStickerWindowCreator);
 	}
 
-	internal unsafe static void DestroyStickerVector(std.hd* vector)
+	internal unsafe static void DestroyStickerVector(std.PickVideoStickerVector* vector)
 	{
-		api(vector);
+		TidyStickerVector(vector);
 	}
 
 	[SecuritySafeCritical]
-	internal unsafe static Capture.ICapturedItemSaver GetCapturedItemSaver(he* root)
+	internal unsafe static Capture.ICapturedItemSaver GetCapturedItemSaver(CapturedItemSaverRoot* root)
 	{
 		GCHandle handle = (GCHandle)(*(IntPtr*)root);
 		return (Capture.ICapturedItemSaver)handle.Target;
@@ -265,7 +265,7 @@ internal partial class Module1 {
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
-	internal unsafe static he* AssignCapturedItemSaver(he* root, Capture.ICapturedItemSaver value)
+	internal unsafe static CapturedItemSaverRoot* AssignCapturedItemSaver(CapturedItemSaverRoot* root, Capture.ICapturedItemSaver value)
 	{
 		GCHandle handle = (GCHandle)(*(IntPtr*)root);
 		handle.Target = value;
@@ -274,7 +274,7 @@ internal partial class Module1 {
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
-	internal unsafe static void FreeCapturedItemSaverRoot(he* root)
+	internal unsafe static void FreeCapturedItemSaverRoot(CapturedItemSaverRoot* root)
 	{
 		GCHandle handle = (GCHandle)(*(IntPtr*)root);
 		handle.Free();
@@ -283,14 +283,14 @@ internal partial class Module1 {
 
 	[DebuggerStepThrough]
 	[SecuritySafeCritical]
-	internal unsafe static he* InitCapturedItemSaverRoot(he* root)
+	internal unsafe static CapturedItemSaverRoot* InitCapturedItemSaverRoot(CapturedItemSaverRoot* root)
 	{
 		*(IntPtr*)root = (IntPtr)GCHandle.Alloc(null);
 		return root;
 	}
 
 	[SecuritySafeCritical]
-	internal unsafe static Capture.IPickVideoStickerWindowCreator GetPickVideoStickerWindowCreator(hf* root)
+	internal unsafe static Capture.IPickVideoStickerWindowCreator GetPickVideoStickerWindowCreator(PickVideoStickerWindowCreatorRoot* root)
 	{
 		GCHandle handle = (GCHandle)(*(IntPtr*)root);
 		return (Capture.IPickVideoStickerWindowCreator)handle.Target;
@@ -298,7 +298,7 @@ internal partial class Module1 {
 
 	[SecurityCritical]
 	[DebuggerStepThrough]
-	internal unsafe static hf* AssignPickVideoStickerWindowCreator(hf* root, Capture.IPickVideoStickerWindowCreator value)
+	internal unsafe static PickVideoStickerWindowCreatorRoot* AssignPickVideoStickerWindowCreator(PickVideoStickerWindowCreatorRoot* root, Capture.IPickVideoStickerWindowCreator value)
 	{
 		GCHandle handle = (GCHandle)(*(IntPtr*)root);
 		handle.Target = value;
@@ -307,7 +307,7 @@ internal partial class Module1 {
 
 	[SecurityCritical]
 	[DebuggerStepThrough]
-	internal unsafe static void FreePickVideoStickerWindowCreatorRoot(hf* root)
+	internal unsafe static void FreePickVideoStickerWindowCreatorRoot(PickVideoStickerWindowCreatorRoot* root)
 	{
 		GCHandle handle = (GCHandle)(*(IntPtr*)root);
 		handle.Free();
@@ -316,32 +316,32 @@ internal partial class Module1 {
 
 	[SecuritySafeCritical]
 	[DebuggerStepThrough]
-	internal unsafe static hf* InitPickVideoStickerWindowCreatorRoot(hf* root)
+	internal unsafe static PickVideoStickerWindowCreatorRoot* InitPickVideoStickerWindowCreatorRoot(PickVideoStickerWindowCreatorRoot* root)
 	{
 		*(IntPtr*)root = (IntPtr)GCHandle.Alloc(null);
 		return root;
 	}
 
-	internal unsafe static void DestroyStickerRange(std.hd* vector, Capture.PickVideoStickerNative** _First, Capture.PickVideoStickerNative** _Last)
+	internal unsafe static void DestroyStickerRange(std.PickVideoStickerVector* vector, Capture.PickVideoStickerNative** _First, Capture.PickVideoStickerNative** _Last)
 	{
 	}
 
-	internal unsafe static Capture.PickVideoStickerNative** AllocateStickerPointers(std.hg* allocator, uint _Count)
+	internal unsafe static Capture.PickVideoStickerNative** AllocateStickerPointers(std.PickVideoStickerAllocator* allocator, uint _Count)
 	{
 		// 1073741823 is the largest count whose size in bytes, count times 4, still fits in a
-		// uint. A larger count is passed to akn before the multiplication can wrap.
+		// uint. A larger count goes to ThrowLengthError before the multiplication can wrap.
 		if (_Count > 1073741823u)
 		{
-			akn();
+			ThrowLengthError();
 		}
 		uint size = _Count * 4u;
 		void* memory;
-		// Requests of 4096 bytes or more go through aiv, smaller ones through new. A count of zero
-		// allocates nothing and returns null, so callers must accept a null result for an empty
-		// range.
+		// Requests of 4096 bytes or more go through AllocateLargeBlock, smaller ones through new.
+		// A count of zero allocates nothing and returns null, so callers must accept a null result
+		// for an empty range.
 		if (size >= 4096u)
 		{
-			memory = aiv(size);
+			memory = AllocateLargeBlock(size);
 		}
 		else if (size != 0u)
 		{
@@ -364,7 +364,7 @@ internal partial class Module1 {
 		return (Capture.PickVideoStickerNative**)(destination + size);
 	}
 
-	internal unsafe static Capture.PickVideoStickerNative** MoveStickerPointers(Capture.PickVideoStickerNative** _First, Capture.PickVideoStickerNative** _Last, Capture.PickVideoStickerNative** _Dest, std.hg* _Al)
+	internal unsafe static Capture.PickVideoStickerNative** MoveStickerPointers(Capture.PickVideoStickerNative** _First, Capture.PickVideoStickerNative** _Last, Capture.PickVideoStickerNative** _Dest, std.PickVideoStickerAllocator* _Al)
 	{
 		// The pointers are raw and are moved with memmove, so the ranges may overlap. The
 		// allocator is not used.
@@ -374,7 +374,7 @@ internal partial class Module1 {
 
 	internal unsafe static void ReleaseSingleLock(CSingleLock* singleLock)
 	{
-		bec(singleLock);
+		Unlock(singleLock);
 	}
 
 	internal unsafe static void FreeMemory(void* p)
@@ -414,30 +414,30 @@ internal partial class Module1 {
 	{
 		// Session items for a sticker are stored behind a handle at offset 24. After an add, the
 		// sticker's state is updated, but removals do not update it.
-		GetSessionItems((hj*)((byte*)sticker + 24)).Add(stream);
+		GetSessionItems((SessionItemsRoot*)((byte*)sticker + 24)).Add(stream);
 		UpdateStickerState(sticker);
 	}
 
 	internal unsafe static void RemoveStream(Capture.PickVideoStickerNative* sticker, Capture.CapturedItem stream)
 	{
-		GetSessionItems((hj*)((byte*)sticker + 24)).Remove(stream);
+		GetSessionItems((SessionItemsRoot*)((byte*)sticker + 24)).Remove(stream);
 	}
 
 	internal unsafe static void RemoveStalledStreams(Capture.PickVideoStickerNative* sticker, int stalledTimeSec)
 	{
-		GetSessionItems((hj*)((byte*)sticker + 24)).RemoveAllStalledForLongerThan(stalledTimeSec);
+		GetSessionItems((SessionItemsRoot*)((byte*)sticker + 24)).RemoveAllStalledForLongerThan(stalledTimeSec);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool HasStream(Capture.PickVideoStickerNative* sticker, Capture.CapturedItem stream)
 	{
-		return GetSessionItems((hj*)((byte*)sticker + 24)).Has(stream);
+		return GetSessionItems((SessionItemsRoot*)((byte*)sticker + 24)).Has(stream);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool HasStreams(Capture.PickVideoStickerNative* sticker)
 	{
-		return !GetSessionItems((hj*)((byte*)sticker + 24)).IsEmpty();
+		return !GetSessionItems((SessionItemsRoot*)((byte*)sticker + 24)).IsEmpty();
 	}
 
 	internal unsafe static void UpdateStickerState(Capture.PickVideoStickerNative* sticker)
@@ -447,7 +447,7 @@ internal partial class Module1 {
 	internal unsafe static void NotifyScreenCaptureAreaChanged(Capture.PickVideoStickerNative* sticker)
 	{
 		// The managed sticker root has its own slot, 32 bytes into the native sticker.
-		GetPickVideoStickerManaged((hc*)((byte*)sticker + 32)).OnScreenCaptureAreaChanged();
+		GetPickVideoStickerManaged((PickVideoStickerManagedRoot*)((byte*)sticker + 32)).OnScreenCaptureAreaChanged();
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -461,14 +461,14 @@ internal partial class Module1 {
 	}
 
 	[SecuritySafeCritical]
-	internal unsafe static Capture.PickVideoStickerManaged GetPickVideoStickerManaged(hc* root)
+	internal unsafe static Capture.PickVideoStickerManaged GetPickVideoStickerManaged(PickVideoStickerManagedRoot* root)
 	{
 		GCHandle handle = (GCHandle)(*(IntPtr*)root);
 		return (Capture.PickVideoStickerManaged)handle.Target;
 	}
 
 	[SecuritySafeCritical]
-	internal unsafe static Capture.PickVideoStickerManaged PickVideoStickerManagedValue(hc* root)
+	internal unsafe static Capture.PickVideoStickerManaged PickVideoStickerManagedValue(PickVideoStickerManagedRoot* root)
 	{
 		GCHandle handle = (GCHandle)(*(IntPtr*)root);
 		return (Capture.PickVideoStickerManaged)handle.Target;
@@ -476,7 +476,7 @@ internal partial class Module1 {
 
 	[SecurityCritical]
 	[DebuggerStepThrough]
-	internal unsafe static hc* AssignPickVideoStickerManaged(hc* root, Capture.PickVideoStickerManaged value)
+	internal unsafe static PickVideoStickerManagedRoot* AssignPickVideoStickerManaged(PickVideoStickerManagedRoot* root, Capture.PickVideoStickerManaged value)
 	{
 		GCHandle handle = (GCHandle)(*(IntPtr*)root);
 		handle.Target = value;
@@ -485,7 +485,7 @@ internal partial class Module1 {
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
-	internal unsafe static void FreePickVideoStickerManagedRoot(hc* root)
+	internal unsafe static void FreePickVideoStickerManagedRoot(PickVideoStickerManagedRoot* root)
 	{
 		GCHandle handle = (GCHandle)(*(IntPtr*)root);
 		handle.Free();
@@ -494,21 +494,21 @@ internal partial class Module1 {
 
 	[SecuritySafeCritical]
 	[DebuggerStepThrough]
-	internal unsafe static hc* InitPickVideoStickerManagedRoot(hc* root)
+	internal unsafe static PickVideoStickerManagedRoot* InitPickVideoStickerManagedRoot(PickVideoStickerManagedRoot* root)
 	{
 		*(IntPtr*)root = (IntPtr)GCHandle.Alloc(null);
 		return root;
 	}
 
 	[SecuritySafeCritical]
-	internal unsafe static Capture.CaptureSessionItemCollection GetSessionItems(hj* root)
+	internal unsafe static Capture.CaptureSessionItemCollection GetSessionItems(SessionItemsRoot* root)
 	{
 		GCHandle handle = (GCHandle)(*(IntPtr*)root);
 		return (Capture.CaptureSessionItemCollection)handle.Target;
 	}
 
 	[SecuritySafeCritical]
-	internal unsafe static Capture.CaptureSessionItemCollection SessionItemsValue(hj* root)
+	internal unsafe static Capture.CaptureSessionItemCollection SessionItemsValue(SessionItemsRoot* root)
 	{
 		GCHandle handle = (GCHandle)(*(IntPtr*)root);
 		return (Capture.CaptureSessionItemCollection)handle.Target;
@@ -516,7 +516,7 @@ internal partial class Module1 {
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
-	internal unsafe static hj* AssignSessionItems(hj* root, Capture.CaptureSessionItemCollection value)
+	internal unsafe static SessionItemsRoot* AssignSessionItems(SessionItemsRoot* root, Capture.CaptureSessionItemCollection value)
 	{
 		GCHandle handle = (GCHandle)(*(IntPtr*)root);
 		handle.Target = value;
@@ -525,7 +525,7 @@ internal partial class Module1 {
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
-	internal unsafe static void FreeSessionItemsRoot(hj* root)
+	internal unsafe static void FreeSessionItemsRoot(SessionItemsRoot* root)
 	{
 		GCHandle handle = (GCHandle)(*(IntPtr*)root);
 		handle.Free();
@@ -534,21 +534,21 @@ internal partial class Module1 {
 
 	[DebuggerStepThrough]
 	[SecuritySafeCritical]
-	internal unsafe static hj* InitSessionItemsRoot(hj* root)
+	internal unsafe static SessionItemsRoot* InitSessionItemsRoot(SessionItemsRoot* root)
 	{
 		*(IntPtr*)root = (IntPtr)GCHandle.Alloc(null);
 		return root;
 	}
 
 	[SecuritySafeCritical]
-	internal unsafe static Capture.IPickVideoStickerWindow GetPickVideoStickerWindow(hk* root)
+	internal unsafe static Capture.IPickVideoStickerWindow GetPickVideoStickerWindow(PickVideoStickerWindowRoot* root)
 	{
 		GCHandle handle = (GCHandle)(*(IntPtr*)root);
 		return (Capture.IPickVideoStickerWindow)handle.Target;
 	}
 
 	[SecuritySafeCritical]
-	internal unsafe static Capture.IPickVideoStickerWindow PickVideoStickerWindowValue(hk* root)
+	internal unsafe static Capture.IPickVideoStickerWindow PickVideoStickerWindowValue(PickVideoStickerWindowRoot* root)
 	{
 		GCHandle handle = (GCHandle)(*(IntPtr*)root);
 		return (Capture.IPickVideoStickerWindow)handle.Target;
@@ -556,7 +556,7 @@ internal partial class Module1 {
 
 	[SecurityCritical]
 	[DebuggerStepThrough]
-	internal unsafe static hk* AssignPickVideoStickerWindow(hk* root, Capture.IPickVideoStickerWindow value)
+	internal unsafe static PickVideoStickerWindowRoot* AssignPickVideoStickerWindow(PickVideoStickerWindowRoot* root, Capture.IPickVideoStickerWindow value)
 	{
 		GCHandle handle = (GCHandle)(*(IntPtr*)root);
 		handle.Target = value;
@@ -565,7 +565,7 @@ internal partial class Module1 {
 
 	[SecurityCritical]
 	[DebuggerStepThrough]
-	internal unsafe static void FreePickVideoStickerWindowRoot(hk* root)
+	internal unsafe static void FreePickVideoStickerWindowRoot(PickVideoStickerWindowRoot* root)
 	{
 		GCHandle handle = (GCHandle)(*(IntPtr*)root);
 		handle.Free();
@@ -574,14 +574,14 @@ internal partial class Module1 {
 
 	[SecuritySafeCritical]
 	[DebuggerStepThrough]
-	internal unsafe static hk* InitPickVideoStickerWindowRoot(hk* root)
+	internal unsafe static PickVideoStickerWindowRoot* InitPickVideoStickerWindowRoot(PickVideoStickerWindowRoot* root)
 	{
 		*(IntPtr*)root = (IntPtr)GCHandle.Alloc(null);
 		return root;
 	}
 
 	[SecuritySafeCritical]
-	internal unsafe static Capture.IPickVideoStickerWindowCreator PickVideoStickerWindowCreatorValue(hf* root)
+	internal unsafe static Capture.IPickVideoStickerWindowCreator PickVideoStickerWindowCreatorValue(PickVideoStickerWindowCreatorRoot* root)
 	{
 		GCHandle handle = (GCHandle)(*(IntPtr*)root);
 		return (Capture.IPickVideoStickerWindowCreator)handle.Target;
@@ -589,16 +589,16 @@ internal partial class Module1 {
 
 	internal unsafe static void OnVideoDetectionStarted(Capture.RecordScreenVideoSessionNative* session)
 	{
-		GetRecordScreenVideoSession((hl*)((byte*)session + 4)).VideoDetectionStarted();
+		GetRecordScreenVideoSession((RecordScreenVideoSessionRoot*)((byte*)session + 4)).VideoDetectionStarted();
 	}
 
 	internal unsafe static void OnVideoDetectionEnded(Capture.RecordScreenVideoSessionNative* session)
 	{
-		GetRecordScreenVideoSession((hl*)((byte*)session + 4)).VideoDetectionEnded();
+		GetRecordScreenVideoSession((RecordScreenVideoSessionRoot*)((byte*)session + 4)).VideoDetectionEnded();
 	}
 
 	[SecuritySafeCritical]
-	internal unsafe static Capture.CRecordScreenVideoSession GetRecordScreenVideoSession(hl* root)
+	internal unsafe static Capture.CRecordScreenVideoSession GetRecordScreenVideoSession(RecordScreenVideoSessionRoot* root)
 	{
 		GCHandle handle = (GCHandle)(*(IntPtr*)root);
 		return (Capture.CRecordScreenVideoSession)handle.Target;
@@ -606,7 +606,7 @@ internal partial class Module1 {
 
 	[SecurityCritical]
 	[DebuggerStepThrough]
-	internal unsafe static hl* AssignRecordScreenVideoSession(hl* root, Capture.CRecordScreenVideoSession value)
+	internal unsafe static RecordScreenVideoSessionRoot* AssignRecordScreenVideoSession(RecordScreenVideoSessionRoot* root, Capture.CRecordScreenVideoSession value)
 	{
 		GCHandle handle = (GCHandle)(*(IntPtr*)root);
 		handle.Target = value;
@@ -615,7 +615,7 @@ internal partial class Module1 {
 
 	[SecurityCritical]
 	[DebuggerStepThrough]
-	internal unsafe static void FreeRecordScreenVideoSessionRoot(hl* root)
+	internal unsafe static void FreeRecordScreenVideoSessionRoot(RecordScreenVideoSessionRoot* root)
 	{
 		GCHandle handle = (GCHandle)(*(IntPtr*)root);
 		handle.Free();
@@ -624,7 +624,7 @@ internal partial class Module1 {
 
 	[DebuggerStepThrough]
 	[SecuritySafeCritical]
-	internal unsafe static hl* InitRecordScreenVideoSessionRoot(hl* root)
+	internal unsafe static RecordScreenVideoSessionRoot* InitRecordScreenVideoSessionRoot(RecordScreenVideoSessionRoot* root)
 	{
 		*(IntPtr*)root = (IntPtr)GCHandle.Alloc(null);
 		return root;
@@ -632,11 +632,11 @@ internal partial class Module1 {
 
 	internal unsafe static void NotifyRecordStickerAreaChanged(Capture.RecordScreenVideoStickerNative* sticker)
 	{
-		GetRecordScreenVideoSticker((hm*)((byte*)sticker + 8)).OnScreenCaptureAreaChanged();
+		GetRecordScreenVideoSticker((RecordScreenVideoStickerRoot*)((byte*)sticker + 8)).OnScreenCaptureAreaChanged();
 	}
 
 	[SecuritySafeCritical]
-	internal unsafe static Capture.RecordScreenVideoStickerManaged GetRecordScreenVideoSticker(hm* root)
+	internal unsafe static Capture.RecordScreenVideoStickerManaged GetRecordScreenVideoSticker(RecordScreenVideoStickerRoot* root)
 	{
 		GCHandle handle = (GCHandle)(*(IntPtr*)root);
 		return (Capture.RecordScreenVideoStickerManaged)handle.Target;
@@ -644,7 +644,7 @@ internal partial class Module1 {
 
 	[SecurityCritical]
 	[DebuggerStepThrough]
-	internal unsafe static hm* AssignRecordScreenVideoSticker(hm* root, Capture.RecordScreenVideoStickerManaged value)
+	internal unsafe static RecordScreenVideoStickerRoot* AssignRecordScreenVideoSticker(RecordScreenVideoStickerRoot* root, Capture.RecordScreenVideoStickerManaged value)
 	{
 		GCHandle handle = (GCHandle)(*(IntPtr*)root);
 		handle.Target = value;
@@ -653,7 +653,7 @@ internal partial class Module1 {
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
-	internal unsafe static void FreeRecordScreenVideoStickerRoot(hm* root)
+	internal unsafe static void FreeRecordScreenVideoStickerRoot(RecordScreenVideoStickerRoot* root)
 	{
 		GCHandle handle = (GCHandle)(*(IntPtr*)root);
 		handle.Free();
@@ -662,7 +662,7 @@ internal partial class Module1 {
 
 	[SecuritySafeCritical]
 	[DebuggerStepThrough]
-	internal unsafe static hm* InitRecordScreenVideoStickerRoot(hm* root)
+	internal unsafe static RecordScreenVideoStickerRoot* InitRecordScreenVideoStickerRoot(RecordScreenVideoStickerRoot* root)
 	{
 		*(IntPtr*)root = (IntPtr)GCHandle.Alloc(null);
 		return root;
@@ -687,7 +687,7 @@ internal partial class Module1 {
 			try
 			{
 				// Only the first instance returned is read. No instances, or an exception passed
-				// to avd, results in "N/A". A null property value throws inside the try and also
+				// to HandleException, results in "N/A". A null property value throws inside the try and also
 				// ends up as "N/A".
 				if (enumerator.MoveNext())
 				{
@@ -705,7 +705,7 @@ internal partial class Module1 {
 		}
 		catch (Exception ex)
 		{
-			avd(ex);
+			HandleException(ex);
 		}
 		finally
 		{
@@ -763,7 +763,7 @@ internal partial class Module1 {
 
 	internal unsafe static void RegisterModuleExitHandler()
 	{
-		_atexit_m(&avq);
+		_atexit_m(&FreeLockObjectAtExit);
 	}
 
 	internal unsafe static void RegisterFacet(std._Facet_base* _This)
@@ -777,7 +777,7 @@ internal partial class Module1 {
 		{
 			if (node != null)
 			{
-				*(std._Fac_node**)node = zj;
+				*(std._Fac_node**)node = FacetListHead;
 				*(std._Facet_base**)((byte*)node + sizeof(void*)) = _This;
 				head = node;
 			}
@@ -794,7 +794,7 @@ internal partial class Module1 {
 				delete(node, 8u);
 			}
 		}
-		zj = head;
+		FacetListHead = head;
 	}
 
 	[ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
@@ -821,9 +821,9 @@ internal partial class Module1 {
 	[DebuggerStepThrough]
 	internal unsafe static ValueType GetLockHandle()
 	{
-		if (zm != null)
+		if (LockObjectHandle != null)
 		{
-			IntPtr intPtr = new IntPtr(zm);
+			IntPtr intPtr = new IntPtr(LockObjectHandle);
 			return GCHandle.FromIntPtr(intPtr);
 		}
 		return null;
@@ -833,9 +833,9 @@ internal partial class Module1 {
 	[SecurityCritical]
 	internal unsafe static void SetLockObject(object value)
 	{
-		// The stored handle is cleared before the new lock object is set through avv.
-		zm = null;
-		avv(value);
+		// The stored handle is cleared before the new lock object is set through StoreLockObject.
+		LockObjectHandle = null;
+		StoreLockObject(value);
 	}
 
 	[DebuggerStepThrough]
@@ -844,7 +844,7 @@ internal partial class Module1 {
 	internal static bool IsLockInitialized()
 	{
 		int result;
-		if (avw() == null)
+		if (GetLockObject() == null)
 		{
 			result = 0;
 		}
@@ -860,23 +860,23 @@ internal partial class Module1 {
 	internal static void AddLockReference()
 	{
 		// The first reference creates the lock object and resets the count. The last release, when
-		// the count reaches zero, calls avx. Calls to add and release have to be balanced.
+		// the count reaches zero, calls FreeLockObject. Calls to add and release have to be balanced.
 		if (!IsLockInitialized())
 		{
 			SetLockObject(new object());
-			zn = 0;
+			LockReferenceCount = 0;
 		}
-		zn = zn + 1;
+		LockReferenceCount = LockReferenceCount + 1;
 	}
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
 	internal static void ReleaseLockReference()
 	{
-		zn = zn - 1;
-		if (zn == 0)
+		LockReferenceCount = LockReferenceCount - 1;
+		if (LockReferenceCount == 0)
 		{
-			avx();
+			FreeLockObject();
 		}
 	}
 
@@ -885,6 +885,6 @@ internal partial class Module1 {
 	internal static void EnterLock()
 	{
 		// This waits on the current lock object, so it must not be called before AddLockReference.
-		Monitor.Enter(avw());
+		Monitor.Enter(GetLockObject());
 	}
 }

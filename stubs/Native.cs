@@ -34,14 +34,14 @@ public struct CCaptureAreaFrameLocked { }
 public struct ITormeraHelp { }
 public struct ITormeraManager { }
 public struct ICaptureCore { }
-public struct gq { }
-public struct hc { }
-public struct he { }
-public struct hf { }
-public struct hj { }
-public struct hk { }
-public struct hl { }
-public struct hm { }
+public struct CaptureDataModelRoot { }
+public struct PickVideoStickerManagedRoot { }
+public struct CapturedItemSaverRoot { }
+public struct PickVideoStickerWindowCreatorRoot { }
+public struct SessionItemsRoot { }
+public struct PickVideoStickerWindowRoot { }
+public struct RecordScreenVideoSessionRoot { }
+public struct RecordScreenVideoStickerRoot { }
 
 public struct tagRECT { public int left, top, right, bottom; }
 public struct CRect { public int left, top, right, bottom; }
@@ -64,12 +64,12 @@ namespace std
 {
     public struct _Facet_base { }
     public struct _Fac_node { }
-    public struct hg { }
-    public unsafe struct hd { public PickVideoStickerNative** First, Last, End; }
+    public struct PickVideoStickerAllocator { }
+    public unsafe struct PickVideoStickerVector { public PickVideoStickerNative** First, Last, End; }
 }
 
-namespace boost.detail { public struct gh { } }
-namespace ATL { public struct fm { public IntPtr Buffer; } }
+namespace boost.detail { public struct sp_counted_impl_p { } }
+namespace ATL { public struct CStringT { public IntPtr Buffer; } }
 namespace c { public struct __clr_placement_new_t { } }
 
 /// <summary>The host's audio core, a device: its volume and mute changes go to the component that
@@ -116,7 +116,7 @@ unsafe partial class Module1
     internal static void* @new(uint size) { return NativeAlloc((int)size * 2); }
 
     /// <summary>The allocator for blocks of 4096 bytes or more.</summary>
-    internal static void* aiv(uint size) { return NativeAlloc((int)size * 2); }
+    internal static void* AllocateLargeBlock(uint size) { return NativeAlloc((int)size * 2); }
 
     internal static void delete(void* p, uint size) { delete(p); }
 
@@ -137,37 +137,37 @@ unsafe partial class Module1
     }
 
     /// <summary>The length error of a vector that would grow past its largest size.</summary>
-    internal static void akn() { throw new InvalidOperationException("vector<T> too long"); }
+    internal static void ThrowLengthError() { throw new InvalidOperationException("vector<T> too long"); }
 
     /// <summary>Frees the buffer of a vector of sticker pointers.</summary>
-    internal static void api(std.hd* vector)
+    internal static void TidyStickerVector(std.PickVideoStickerVector* vector)
     {
         delete(vector->First);
         vector->First = vector->Last = vector->End = null;
     }
 
-    internal static void baz(ATL.fm* text)
+    internal static void DestroyString(ATL.CStringT* text)
     {
         delete((void*)text->Buffer);
         text->Buffer = IntPtr.Zero;
     }
 
-    internal static void bec(CSingleLock* singleLock) { singleLock->Locked = 0; }
+    internal static void Unlock(CSingleLock* singleLock) { singleLock->Locked = 0; }
 
     internal static void AfxThrowMemoryException() { throw new OutOfMemoryException(); }
 
     internal static void AfxThrowOleException(int hr) { throw new COMException("OLE exception", hr); }
 
     /// <summary>The exception sink: failures are written to the trace.</summary>
-    internal static void avd(Exception ex) { Trace.WriteLine(ex.Message); }
+    internal static void HandleException(Exception ex) { Trace.WriteLine(ex.Message); }
 
     // --- process start and exit --------------------------------------------------------------
 
     static readonly List<IntPtr> s_exitHandlers = new List<IntPtr>();
     static void** s_exceptionSlots;
-    internal static std._Fac_node* zj;
-    internal static void* zm;
-    internal static int zn;
+    internal static std._Fac_node* FacetListHead;
+    internal static void* LockObjectHandle;
+    internal static int LockReferenceCount;
     internal static int DllAttachCount;
     internal static int RawDllAttachCount;
 
@@ -186,18 +186,18 @@ unsafe partial class Module1
     }
 
     /// <summary>Frees the facet list at exit.</summary>
-    internal static void aol()
+    internal static void FreeFacetList()
     {
-        while (zj != null)
+        while (FacetListHead != null)
         {
-            std._Fac_node* next = *(std._Fac_node**)zj;
-            delete(zj);
-            zj = next;
+            std._Fac_node* next = *(std._Fac_node**)FacetListHead;
+            delete(FacetListHead);
+            FacetListHead = next;
         }
     }
 
     /// <summary>Releases the module lock at exit.</summary>
-    internal static void avq() { avx(); }
+    internal static void FreeLockObjectAtExit() { FreeLockObject(); }
 
     internal static int AfxIsModuleDll() { return 1; }
 
@@ -221,15 +221,15 @@ unsafe partial class Module1
 
     // --- the module lock ---------------------------------------------------------------------
 
-    internal static void avv(object value) { zm = (void*)GCHandle.ToIntPtr(GCHandle.Alloc(value)); }
+    internal static void StoreLockObject(object value) { LockObjectHandle = (void*)GCHandle.ToIntPtr(GCHandle.Alloc(value)); }
 
-    internal static object avw() { return zm == null ? null : GCHandle.FromIntPtr(new IntPtr(zm)).Target; }
+    internal static object GetLockObject() { return LockObjectHandle == null ? null : GCHandle.FromIntPtr(new IntPtr(LockObjectHandle)).Target; }
 
-    internal static void avx()
+    internal static void FreeLockObject()
     {
-        if (zm == null) return;
-        GCHandle.FromIntPtr(new IntPtr(zm)).Free();
-        zm = null;
+        if (LockObjectHandle == null) return;
+        GCHandle.FromIntPtr(new IntPtr(LockObjectHandle)).Free();
+        LockObjectHandle = null;
     }
 
     // --- Win32 -------------------------------------------------------------------------------
@@ -295,13 +295,13 @@ unsafe partial class Module1
         *((byte*)dialog + 153) = (byte)(CancelOrFinalizeChoice == CapturedItemAction.cap_act_Finalize ? 1 : 0);
     }
 
-    internal static void bct(CXTaskDialog* dialog, int icon) { dialog->Icon = icon; }
-    internal static void bbo(CXTaskDialog* dialog, uint title, uint titleParam) { dialog->Title = title; dialog->TitleParam = titleParam; }
-    internal static void bbn(CXTaskDialog* dialog, uint content) { dialog->Content = content; }
+    internal static void SetMainIcon(CXTaskDialog* dialog, int icon) { dialog->Icon = icon; }
+    internal static void SetWindowTitle(CXTaskDialog* dialog, uint title, uint titleParam) { dialog->Title = title; dialog->TitleParam = titleParam; }
+    internal static void SetContent(CXTaskDialog* dialog, uint content) { dialog->Content = content; }
     internal static void bbf(CXTaskDialog* dialog, uint flags, uint flagsParam) { dialog->Flags = flags; dialog->FlagsParam = flagsParam; }
 
     /// <summary>Shows the task dialog and gives the button the user picks.</summary>
-    internal static int bbe(CXTaskDialog* dialog) { return dialog->Choice; }
+    internal static int DoModal(CXTaskDialog* dialog) { return dialog->Choice; }
 
     // --- native config, component and audio core ----------------------------------------------
 
@@ -309,7 +309,7 @@ unsafe partial class Module1
     static CaptureTormeraComponentNative* s_component;
     internal static IAudioCore* AudioCore;
 
-    internal static RSConfig* bat()
+    internal static RSConfig* GetRSConfig()
     {
         if (s_config == null) s_config = (RSConfig*)NativeAlloc(sizeof(RSConfig));
         return s_config;
@@ -322,8 +322,8 @@ unsafe partial class Module1
     internal static void bbv(RSConfig* config) { config->Steps++; }
     internal static void bbu(RSConfig* config) { config->Steps++; }
     internal static void bbt(RSConfig* config) { config->Steps++; }
-    internal static bool bbs(RSConfig* config) { return config->SimulateVideoFailure != 0; }
-    internal static bool bcs() { return bat()->ExtraRecordingSpeeds != 0; }
+    internal static bool GetSimulateVideoFailureOnPerformanceButton(RSConfig* config) { return config->SimulateVideoFailure != 0; }
+    internal static bool bcs() { return GetRSConfig()->ExtraRecordingSpeeds != 0; }
 
     internal static CaptureTormeraComponentNative* NewCaptureTormeraComponentNative()
     {
@@ -332,7 +332,7 @@ unsafe partial class Module1
     }
 
     /// <summary>The component's setAudioCore: the audio core reports to the component from now on.</summary>
-    internal static void bca(IAudioCore* audioCore)
+    internal static void SetAudioCore(IAudioCore* audioCore)
     {
         AudioCore = audioCore;
         audioCore->Listener = s_component;
@@ -355,22 +355,22 @@ unsafe partial class Module1
     // The list: [0] window creator root, [8] item saver root, [16] vector of stickers.
     // A sticker: [8] its video window, [16] its capture area, [24] its session items root, [32]
     // its managed sticker root.
-    static std.hd* Stickers(PickVideoStickerListNative* list) { return (std.hd*)((byte*)list + 16); }
+    static std.PickVideoStickerVector* Stickers(PickVideoStickerListNative* list) { return (std.PickVideoStickerVector*)((byte*)list + 16); }
 
     internal static PickVideoStickerListNative* NewPickVideoStickerList() { return (PickVideoStickerListNative*)NativeAlloc(40); }
 
     internal static void PickVideoStickerList_Init(PickVideoStickerListNative* list, IPickVideoStickerWindowCreator creator, ICapturedItemSaver saver)
     {
-        InitPickVideoStickerWindowCreatorRoot((hf*)list);
+        InitPickVideoStickerWindowCreatorRoot((PickVideoStickerWindowCreatorRoot*)list);
         SetPickVideoStickerWindowCreator(list, creator);
-        AssignCapturedItemSaver(InitCapturedItemSaverRoot((he*)((byte*)list + 8)), saver);
+        AssignCapturedItemSaver(InitCapturedItemSaverRoot((CapturedItemSaverRoot*)((byte*)list + 8)), saver);
     }
 
     /// <summary>The sticker that follows a video window, made the first time the window shows one
     /// of the session's streams; the stream is added to it.</summary>
     internal static PickVideoStickerNative* PickVideoStickerList_AttachVideoWindow(PickVideoStickerListNative* list, CapturedItem stream, IntPtr videoHwnd)
     {
-        std.hd* stickers = Stickers(list);
+        std.PickVideoStickerVector* stickers = Stickers(list);
         PickVideoStickerNative* sticker = null;
         for (PickVideoStickerNative** p = stickers->First; p != stickers->Last; p++)
             if ((IntPtr)GetStickerWindowHandle(*p) == videoHwnd) sticker = *p;
@@ -379,9 +379,9 @@ unsafe partial class Module1
             sticker = (PickVideoStickerNative*)NativeAlloc(40);
             *(IntPtr*)((byte*)sticker + 8) = videoHwnd;
             var items = new CaptureSessionItemCollection();
-            AssignSessionItems(InitSessionItemsRoot((hj*)((byte*)sticker + 24)), items);
-            var managed = new PickVideoStickerManaged(items, GetCapturedItemSaver((he*)((byte*)list + 8)));
-            AssignPickVideoStickerManaged(InitPickVideoStickerManagedRoot((hc*)((byte*)sticker + 32)), managed);
+            AssignSessionItems(InitSessionItemsRoot((SessionItemsRoot*)((byte*)sticker + 24)), items);
+            var managed = new PickVideoStickerManaged(items, GetCapturedItemSaver((CapturedItemSaverRoot*)((byte*)list + 8)));
+            AssignPickVideoStickerManaged(InitPickVideoStickerManagedRoot((PickVideoStickerManagedRoot*)((byte*)sticker + 32)), managed);
             tagRECT r;
             if (WindowRects.TryGetValue(videoHwnd, out r))
             {
@@ -407,7 +407,7 @@ unsafe partial class Module1
         NotifyScreenCaptureAreaChanged(sticker);
     }
 
-    static void PushBack(std.hd* vector, PickVideoStickerNative* sticker)
+    static void PushBack(std.PickVideoStickerVector* vector, PickVideoStickerNative* sticker)
     {
         if (vector->Last == vector->End)
         {
@@ -425,14 +425,14 @@ unsafe partial class Module1
 
     internal static void PickVideoStickerList_RemoveStream(PickVideoStickerListNative* list, CapturedItem stream)
     {
-        std.hd* stickers = Stickers(list);
+        std.PickVideoStickerVector* stickers = Stickers(list);
         for (PickVideoStickerNative** p = stickers->First; p != stickers->Last; p++)
             if (HasStream(*p, stream)) RemoveStream(*p, stream);
     }
 
     internal static void PickVideoStickerList_RemoveStalledStreams(PickVideoStickerListNative* list, int stalledTimeSec)
     {
-        std.hd* stickers = Stickers(list);
+        std.PickVideoStickerVector* stickers = Stickers(list);
         for (PickVideoStickerNative** p = stickers->First; p != stickers->Last; p++)
             if (HasStreams(*p)) RemoveStalledStreams(*p, stalledTimeSec);
     }
@@ -440,28 +440,28 @@ unsafe partial class Module1
     /// <summary>Closes the stickers: each is emptied and cleaned up.</summary>
     internal static void PickVideoStickerList_StopOperations(PickVideoStickerListNative* list)
     {
-        std.hd* stickers = Stickers(list);
+        std.PickVideoStickerVector* stickers = Stickers(list);
         for (PickVideoStickerNative** p = stickers->First; p != stickers->Last; p++)
         {
-            GetSessionItems((hj*)((byte*)*p + 24)).Clear();
-            GetPickVideoStickerManaged((hc*)((byte*)*p + 32)).Cleanup();
+            GetSessionItems((SessionItemsRoot*)((byte*)*p + 24)).Clear();
+            GetPickVideoStickerManaged((PickVideoStickerManagedRoot*)((byte*)*p + 32)).Cleanup();
         }
     }
 
     internal static void PickVideoStickerList_Destroy(PickVideoStickerListNative* list)
     {
-        std.hd* stickers = Stickers(list);
+        std.PickVideoStickerVector* stickers = Stickers(list);
         for (PickVideoStickerNative** p = stickers->First; p != stickers->Last; p++)
         {
-            FreeSessionItemsRoot((hj*)((byte*)*p + 24));
-            FreePickVideoStickerManagedRoot((hc*)((byte*)*p + 32));
+            FreeSessionItemsRoot((SessionItemsRoot*)((byte*)*p + 24));
+            FreePickVideoStickerManagedRoot((PickVideoStickerManagedRoot*)((byte*)*p + 32));
             StickerOfWindow.Remove((IntPtr)GetStickerWindowHandle(*p));
             delete(*(void**)((byte*)*p + 16));
             delete(*p);
         }
         DestroyStickerVector(stickers);
-        FreePickVideoStickerWindowCreatorRoot((hf*)list);
-        FreeCapturedItemSaverRoot((he*)((byte*)list + 8));
+        FreePickVideoStickerWindowCreatorRoot((PickVideoStickerWindowCreatorRoot*)list);
+        FreeCapturedItemSaverRoot((CapturedItemSaverRoot*)((byte*)list + 8));
         delete(list);
     }
 }

@@ -49,13 +49,13 @@ public unsafe class Module1Tests
     {
         Module1.AddLockReference();
         Module1.AddLockReference();
-        object lockObject = Module1.avw();
+        object lockObject = Module1.GetLockObject();
         Assert.Same(lockObject, ((GCHandle)Module1.GetLockHandle()).Target);
         Module1.EnterLock();
         Assert.True(Monitor.IsEntered(lockObject));
         Monitor.Exit(lockObject);
         Module1.ReleaseLockReference();
-        Assert.Same(lockObject, Module1.avw());
+        Assert.Same(lockObject, Module1.GetLockObject());
         Module1.ReleaseLockReference();
         Assert.Null(Module1.GetLockHandle());
     }
@@ -63,18 +63,18 @@ public unsafe class Module1Tests
     [Fact]
     public void FacetsConvertersAndDllMainsKeepTheirNativeBlocks()
     {
-        std._Fac_node* head = Module1.zj;
+        std._Fac_node* head = Module1.FacetListHead;
         Module1.RegisterFacet((std._Facet_base*)0x1110);
         Module1.RegisterFacet((std._Facet_base*)0x2220);
-        std._Fac_node* node = Module1.zj, next = *(std._Fac_node**)node;
-        Module1.zj = head;
+        std._Fac_node* node = Module1.FacetListHead, next = *(std._Fac_node**)node;
+        Module1.FacetListHead = head;
         Assert.True(*(std._Facet_base**)((byte*)node + sizeof(void*)) == (std._Facet_base*)0x2220 && *(std._Fac_node**)next == head);
         Assert.True(*(std._Facet_base**)((byte*)next + sizeof(void*)) == (std._Facet_base*)0x1110);
         Module1.delete(node);
         Module1.delete(next);
 
         int blocks = Module1.LiveBlocks, raw = Module1.RawDllAttachCount, dll = Module1.DllAttachCount, handlers = Module1.ExitHandlerCount;
-        var holder = (boost.detail.gh*)Module1.NativeAlloc(24);
+        var holder = (boost.detail.sp_counted_impl_p*)Module1.NativeAlloc(24);
         *(void**)((byte*)holder + 12) = Module1.@new(4);
         Module1.DisposeConverter(holder);
         Module1.DeleteConverter((INativeToManagedConverter*)Module1.@new(4));

@@ -82,7 +82,7 @@ public class SiteHintsTests
     {
         var own = new MWE.SiteHintBrowser();
         own.RecordingSpeeds.Add(Speed(1));
-        Module1.bat()->ExtraRecordingSpeeds = 1;
+        Module1.GetRSConfig()->ExtraRecordingSpeeds = 1;
         try
         {
             Assert.Equal(new[] { 1.25, 1.5, 1.75, 2.0, 0.5, 0.75, 2.5, 3.0, 4.0 },
@@ -91,7 +91,7 @@ public class SiteHintsTests
         }
         finally
         {
-            Module1.bat()->ExtraRecordingSpeeds = 0;
+            Module1.GetRSConfig()->ExtraRecordingSpeeds = 0;
         }
     }
 

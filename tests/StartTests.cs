@@ -14,7 +14,7 @@ public class StartTests
         host.Report(Started.Item(1, CaptureSessionMethod.cap_sessm_RecordInternetAudio, "Song"));
         Assert.Same(host.Model.FindItem(1), Assert.Single(host.Audio.FilteredItems));
         var screenSession = (CRecordScreenVideoSession)host.Video.GetCaptureSession(CaptureSessionMethod.RecordScreenAuto);
-        unsafe { Assert.Same(screenSession.Sticker, Module1.GetRecordScreenVideoSticker((hm*)((byte*)screenSession.Sticker.NativeSticker + 8))); }
+        unsafe { Assert.Same(screenSession.Sticker, Module1.GetRecordScreenVideoSticker((RecordScreenVideoStickerRoot*)((byte*)screenSession.Sticker.NativeSticker + 8))); }
     }
 
     [Fact]

@@ -17,7 +17,7 @@ public unsafe class StickerTests
         return (PickVideoStickerNative*)Module1.StickerOfWindow[window];
     }
 
-    static PickVideoStickerManaged Managed(PickVideoStickerNative* sticker) { return Module1.GetPickVideoStickerManaged((hc*)((byte*)sticker + 32)); }
+    static PickVideoStickerManaged Managed(PickVideoStickerNative* sticker) { return Module1.GetPickVideoStickerManaged((PickVideoStickerManagedRoot*)((byte*)sticker + 32)); }
 
     [Fact]
     public void PickedStreamInAVideoWindowGetsAStickerThatFollowsTheWindowAndTheStream()
@@ -52,7 +52,7 @@ public unsafe class StickerTests
         Assert.True(sticker == Attach(host, 1011, window) && Module1.GetStickerWindowHandle(sticker) == (HWND__*)window);
         Assert.True(Module1.HasStream(sticker, host.Captured(1011)) && Module1.HasStream(sticker, host.Captured(1010)));
         Module1.RemoveStalledStreams(sticker, 0);
-        Assert.Same(host.Captured(1011), Assert.Single(Module1.GetSessionItems((hj*)((byte*)sticker + 24))));
+        Assert.Same(host.Captured(1011), Assert.Single(Module1.GetSessionItems((SessionItemsRoot*)((byte*)sticker + 24))));
         session.StopOperations();
         Assert.False(Module1.HasStreams(sticker));
         int blocks = Module1.LiveBlocks;

@@ -32,7 +32,7 @@ namespace Capture
             if (_pSessionNative == null)
             {
                 _pSessionNative = (RecordScreenVideoSessionNative*)Module1.NativeAlloc(16);
-                Module1.AssignRecordScreenVideoSession(Module1.InitRecordScreenVideoSessionRoot((hl*)((byte*)_pSessionNative + 4)), this);
+                Module1.AssignRecordScreenVideoSession(Module1.InitRecordScreenVideoSessionRoot((RecordScreenVideoSessionRoot*)((byte*)_pSessionNative + 4)), this);
             }
             _sticker.Init(_pCaptureArea, 1.0, 1.0);
         }
@@ -51,7 +51,7 @@ namespace Capture
         {
             if (pSessionNative == null)
                 return;
-            Module1.FreeRecordScreenVideoSessionRoot((hl*)((byte*)pSessionNative + 4));
+            Module1.FreeRecordScreenVideoSessionRoot((RecordScreenVideoSessionRoot*)((byte*)pSessionNative + 4));
             Module1.FreeMemory(pSessionNative);
             if (pSessionNative == _pSessionNative)
                 _pSessionNative = null;

@@ -332,7 +332,7 @@ namespace Capture
         public void OnDownloadStopped(CapturedItem item, global::DownloadResult result)
         {
             // Save DownloadStopped Event
-            TormeraComponents.UserDataEvents.SaveAudioResult saveAudioResult = global::Module1.ale(result);
+            TormeraComponents.UserDataEvents.SaveAudioResult saveAudioResult = global::Module1.AudioDownloadResult_CaptureToUDE(result);
             TormeraComponents.UserDataEvents.SaveVideoItemTags saveVideoItemTags = CaptureConverters.Tags_CaptureCoreToUDE(item.CoreItem.Tags);
             // Stats are updated first so that FinishedItemStats, read next, holds the final values
             // for the stop event.

@@ -27,7 +27,7 @@ namespace Capture
             {
                 mweSiteHint = (MetaWebEx.SiteHint)hint;
 
-                captureMethod = (CaptureSessionMethod)Module1.anz(mweSiteHint.Method);
+                captureMethod = Module1.CaptureMethod_MWE2Capture(mweSiteHint.Method);
                 // Hints whose method converts to CSM_All are dropped entirely, so they never reach
                 // Server_Sites.
                 if (captureMethod != CaptureSessionMethod.CSM_All)
@@ -37,7 +37,7 @@ namespace Capture
                     captureSiteHint = new Server_CaptureSiteData(source, sourceUrl, captureMethod, mweSiteHint.SourceKey);
                     captureSiteHint.GroupName = mweSiteHint.GroupName;
                     ((Server_CaptureMethodData)captureSiteHint).Text1 = mweSiteHint.Text1;
-                    captureSiteHint.MovieNameQuality = Module1.aoa(mweSiteHint.MovieNameQuality);
+                    captureSiteHint.MovieNameQuality = Module1.MovieNameQuality_MWE2Capture(mweSiteHint.MovieNameQuality);
                     captureSiteHint.EnableHighSpeedHooking = mweSiteHint.EnableHighSpeedHooking;
                     captureSiteHint.HideInitialTagsDialog = mweSiteHint.HideInitialTagsDialog;
                     captureSiteHint.AudiobooksAvailable = mweSiteHint.AudiobooksAvailable;
@@ -65,7 +65,7 @@ namespace Capture
                     var lightSkinsLogoBitmapProp = siteHintType.GetProperty(lightSkinsLogoBitmapPropName);
                     captureSiteHint.LightSkinsLogoBitmap = (System.Drawing.Bitmap)lightSkinsLogoBitmapProp.GetValue(mweSiteHint, null);
 
-                    captureSiteHint.PlayerType = Module1.aob(mweSiteHint.PlayerType);
+                    captureSiteHint.PlayerType = Module1.PlayerType_MWE2Capture(mweSiteHint.PlayerType);
                     captureSiteHint.PlayerName = mweSiteHint.PlayerName;
 
                     // Browsers and player apps are wrapped and their speeds and profiles fetched

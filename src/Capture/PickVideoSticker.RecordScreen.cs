@@ -21,14 +21,14 @@ namespace Capture
         /// <summary>The native sticker holds this sticker's root and its capture area.</summary>
         unsafe void RecordScreenVideoStickerNative_Init(RecordScreenVideoStickerNative* pStickerNative, IScreenCaptureArea* pScreenCaptureArea)
         {
-            Module1.AssignRecordScreenVideoSticker(Module1.InitRecordScreenVideoStickerRoot((hm*)((byte*)pStickerNative + 8)), this);
+            Module1.AssignRecordScreenVideoSticker(Module1.InitRecordScreenVideoStickerRoot((RecordScreenVideoStickerRoot*)((byte*)pStickerNative + 8)), this);
             *(IScreenCaptureArea**)((byte*)pStickerNative + 16) = pScreenCaptureArea;
         }
 
         unsafe void RecordScreenVideoStickerNative_Cleanup(RecordScreenVideoStickerNative* pStickerNative)
         {
             if (*(System.IntPtr*)((byte*)pStickerNative + 8) != System.IntPtr.Zero)
-                Module1.FreeRecordScreenVideoStickerRoot((hm*)((byte*)pStickerNative + 8));
+                Module1.FreeRecordScreenVideoStickerRoot((RecordScreenVideoStickerRoot*)((byte*)pStickerNative + 8));
         }
 
         unsafe void ReleaseResources()

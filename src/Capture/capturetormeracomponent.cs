@@ -22,8 +22,8 @@ namespace Capture
             UIDispatcher.Dispatcher = Dispatcher.CurrentDispatcher;
             dataModel = new CaptureDataModel();
             m_pComponentNative = Module1.NewCaptureTormeraComponentNative();
-            Module1.AssignCaptureDataModel(Module1.InitCaptureDataModelRoot((gq*)((byte*)m_pComponentNative + 4)), dataModel);
-            InitConfig(Module1.bat());
+            Module1.AssignCaptureDataModel(Module1.InitCaptureDataModelRoot((CaptureDataModelRoot*)((byte*)m_pComponentNative + 4)), dataModel);
+            InitConfig(Module1.GetRSConfig());
             dataModel.Connect(kernel);
             Task.Factory.StartNew(new CaptureStartOperationsAsyncTask(dataModel).Run);
         }
@@ -33,7 +33,7 @@ namespace Capture
         /// </summary>
         public override unsafe void setAudioCore(System.IntPtr audioCore)
         {
-            Module1.bca((IAudioCore*)audioCore.ToPointer());
+            Module1.SetAudioCore((IAudioCore*)audioCore.ToPointer());
 
             GC.KeepAlive(this);
         }
@@ -66,7 +66,7 @@ namespace Capture
             Module1.bbu(pConfig);
             Module1.bbt(pConfig);
             // Sets a process-wide static flag, so it affects every VideoSession.
-            global::Capture.VideoSession.SimulateVideoFailureOnPerformanceButton = Module1.bbs(Module1.bat());
+            global::Capture.VideoSession.SimulateVideoFailureOnPerformanceButton = Module1.GetSimulateVideoFailureOnPerformanceButton(Module1.GetRSConfig());
 
             GC.KeepAlive(this);
         }
