@@ -9,7 +9,7 @@ using Xunit;
 using static TormeraComponents.UserDataEvents;
 
 /// <summary>The data model as the start joins it: what the engine reports reaches it and its
-/// audio and video models (issue 4), and the item actions of the host's buttons (issue 5).</summary>
+/// audio and video models, and the item actions of the host's buttons.</summary>
 public class DataModelTests
 {
     const CaptureSessionMethod Internet = CaptureSessionMethod.cap_sessm_RecordInternetAudio;
@@ -32,7 +32,7 @@ public class DataModelTests
 
     HostAction ActiveAudioAction { get { return host.Kernel.Actions["CaptureActiveAudio"]; } }
 
-    // --- issue 4 ----------------------------------------------------------------------------
+    // --- what the engine reports -------------------------------------------------------------
 
     [Fact]
     public void ReportedItemsReachTheListAndTheirModelsAndLeaveThem()
@@ -295,7 +295,7 @@ public class DataModelTests
         Assert.False(session.IsStarted);
     }
 
-    // --- issue 5 ----------------------------------------------------------------------------
+    // --- the item actions ----------------------------------------------------------------------
 
     [Fact]
     public void SaveFinalizesTheItems()

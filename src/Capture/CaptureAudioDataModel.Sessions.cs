@@ -65,7 +65,7 @@ namespace Capture
             filteredAudioItems.AddRangeWithoutCleaning(items);
         }
 
-        public List<LinkDescription> GetMultipeLinksDescription(string url, ResolvingMode mode)
+        public List<LinkDescription> GetMultipleLinksDescription(string url, ResolvingMode mode)
         {
             List<LinkDescription> links = new List<LinkDescription>();
             string sourceKey = _dataModel.DomainRecognizer.GetSiteHintSourceKey(url);

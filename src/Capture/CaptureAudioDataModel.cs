@@ -120,7 +120,7 @@ namespace Capture
 
         public override LinkDescription GetLinkDescription(string url, ResolvingMode mode)
         {
-            List<LinkDescription> links = GetMultipeLinksDescription(url, mode);
+            List<LinkDescription> links = GetMultipleLinksDescription(url, mode);
             // Returns the first resolved link, or null when the lookup yields null or an empty
             // list.
             return (links != null && links.Count > 0) ? links[0] : null;
@@ -146,8 +146,8 @@ namespace Capture
             TormeraComponents.UserDataEvents.SaveAudioCaptureMethod saveAudioCaptureMethod = this.GetSaveAudioCaptureMethod(item);
             TormeraComponents.UserDataEvents.SaveVideoItemTags saveVideoItemTags = CaptureConverters.Tags_CaptureCoreToUDE(item.CoreItem.Tags);
             Dictionary<string, string> rgInitialStats = item.CoreItem.NewItemStats;
-            string saveAudioIsPrivate = item.CoreItem.SessionId;
-            TormeraComponents.UserDataEvents.SaveAudio_ItemNew(item.CoreItem.MetaWebId, saveAudioIsPrivate, saveAudioCaptureMethod, saveVideoItemTags, rgInitialStats);
+            string sessionId = item.CoreItem.SessionId;
+            TormeraComponents.UserDataEvents.SaveAudio_ItemNew(item.CoreItem.MetaWebId, sessionId, saveAudioCaptureMethod, saveVideoItemTags, rgInitialStats);
         }
 
         unsafe public void OnStreamDestroyed(CapturedItem item)
@@ -322,8 +322,8 @@ namespace Capture
             // The current audio encoding profile name goes into the record event stats.
             string audioProfile = EncodingProfilesConfig.Instance.AudioProfile;
             rgInitialStats["audioProfileName"] = audioProfile;
-            string saveAudioIsPrivate = item.CoreItem.SessionId;
-            TormeraComponents.UserDataEvents.SaveAudio_ItemRecord(item.CoreItem.MetaWebId, saveAudioIsPrivate, rgInitialStats);
+            string sessionId = item.CoreItem.SessionId;
+            TormeraComponents.UserDataEvents.SaveAudio_ItemRecord(item.CoreItem.MetaWebId, sessionId, rgInitialStats);
 
             // Execute default code
             base.OnFileDownloadingStarted(item);
@@ -337,10 +337,10 @@ namespace Capture
             // Stats are updated first so that FinishedItemStats, read next, holds the final values
             // for the stop event.
             UpdateItemStats(item);
-            Dictionary<string, string> rgInitialStats = item.CoreItem.FinishedItemStats;
+            Dictionary<string, string> rgFinishedStats = item.CoreItem.FinishedItemStats;
             string rgsSiteHintSourceKey = item.CoreItem.SiteHintSourceKey;
-            string saveAudioIsPrivate = item.CoreItem.SessionId;
-            TormeraComponents.UserDataEvents.SaveAudio_ItemStop(item.CoreItem.MetaWebId, saveAudioIsPrivate, rgsSiteHintSourceKey, saveAudioResult, saveVideoItemTags, rgInitialStats);
+            string sessionId = item.CoreItem.SessionId;
+            TormeraComponents.UserDataEvents.SaveAudio_ItemStop(item.CoreItem.MetaWebId, sessionId, rgsSiteHintSourceKey, saveAudioResult, saveVideoItemTags, rgFinishedStats);
 
             // Execute default code
             base.OnFileDownloadingStopped(item, result);
@@ -377,7 +377,7 @@ namespace Capture
             {
                 // An item matches if any one of title, artist or domain contains the filter text.
                 // A null or empty field counts as no match.
-                return(this.StringMatchesTextFilters(coreItem.Tags.Title) || this.StringMatchesTextFilters(coreItem.Tags.Artist) || this.StringMatchesTextFilters(coreItem.Domain)) ? true : false;
+                return(this.StringMatchesTextFilters(coreItem.Tags.Title) || this.StringMatchesTextFilters(coreItem.Tags.Artist) || this.StringMatchesTextFilters(coreItem.Domain));
             }
         }
 
@@ -391,7 +391,7 @@ namespace Capture
             {
                 // Case-insensitive substring match under the current culture. An empty filter
                 // never reaches this point, because ItemMatchesTextFilters returns true first.
-                return (-1 != str.IndexOf(currentAudioFilterText, StringComparison.CurrentCultureIgnoreCase)) ? true : false;
+                return -1 != str.IndexOf(currentAudioFilterText, StringComparison.CurrentCultureIgnoreCase);
             }
         }
 
@@ -411,7 +411,7 @@ namespace Capture
             CapturedItem item = null;
             for (i = 0; i < list.Count; i++)
             {
-                item = (CapturedItem)list[i];
+                item = list[i];
                 if(newItem.CoreItem.CreationTime < item.CoreItem.CreationTime)
                 {
                    break;

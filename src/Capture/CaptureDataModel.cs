@@ -164,29 +164,23 @@ namespace Capture
         {
             // The single item is wrapped in a one-element list so that deletion follows the same
             // path as DeleteItems.
-            List<CapturedItem> listOfItem = null;
-
-            listOfItem = new List<CapturedItem>();
+            List<CapturedItem> listOfItem = new List<CapturedItem>();
 
             listOfItem.Add(item);
-            bool res = DeleteItems(isVideo, listOfItem, deleteFromMop);
-
-            return res;
+            return DeleteItems(isVideo, listOfItem, deleteFromMop);
         }
 
         public virtual void SaveItems(List<CapturedItem> items)
         {
             CapturedItemAction action;
-            CapturedItem item = null;
 
             // The action is always Finalize, so the None check below never skips the loop.
             action = CapturedItemAction.cap_act_Finalize;
 
             if (CapturedItemAction.cap_act_None != action)
             {
-                foreach (CapturedItem curItem in items)
+                foreach (CapturedItem item in items)
                 {
-                    item = curItem;
                     DoActionForCaptureItem(item, action);
                 }
             }
@@ -195,7 +189,6 @@ namespace Capture
         public virtual void StopItems(List<CapturedItem> items)
         {
             CapturedItemAction action;
-            CapturedItem item = null;
             action = CapturedItemAction.cap_act_None;
 
             // The cancel-or-finalize prompt is parented to the application's main window. This
@@ -209,9 +202,8 @@ namespace Capture
             // none is flagged as stopped by the user.
             if (CapturedItemAction.cap_act_None != action)
             {
-                foreach (CapturedItem curItem in items)
+                foreach (CapturedItem item in items)
                 {
-                    item = curItem;
                     // The user-stop flag is set before the action runs, so handlers fired by the
                     // action can already see it.
                     item.IsStoppedByUser = true;
@@ -224,7 +216,6 @@ namespace Capture
         public virtual bool AreAllItemsDownloading(List<CapturedItem> items)
         {
             bool res;
-            CapturedItem item = null;
 
             // An empty list counts as "not all downloading". Otherwise the start-all state would
             // read as active with nothing in it.
@@ -236,9 +227,8 @@ namespace Capture
             {
                 res = true;
 
-                foreach (CapturedItem curItem in items)
+                foreach (CapturedItem item in items)
                 {
-                    item = curItem;
                     if (!item.TormeraItem.IsDownloading)
                     {
                         res = false;
@@ -252,10 +242,8 @@ namespace Capture
 
         public void MarkAllStoppedByUser(CaptureFeature feature)
         {
-            CapturedItem item = null;
-            foreach (CapturedItem curItem in allCapturedItems)
+            foreach (CapturedItem item in allCapturedItems)
             {
-                item = curItem;
                 if (item.isOfCaptureFeature(feature))
                 {
                     if (item.TormeraItem.ActivityState == ActivityStateType.ActivityStateStarted)
@@ -271,10 +259,8 @@ namespace Capture
 
         public void MarkAllStoppedByUser()
         {
-            CapturedItem item = null;
-            foreach (CapturedItem curItem in allCapturedItems)
+            foreach (CapturedItem item in allCapturedItems)
             {
-                item = curItem;
                 // Items that are still downloading, and items already past downloading, are both
                 // flagged. Items that never started are left alone.
                 if (item.TormeraItem.IsDownloading || item.TormeraItem.isPastDownloading())
@@ -348,22 +334,18 @@ namespace Capture
         public virtual ICOMediatorManaged GetMediatorManaged()
         {
             // Needs _tormeraKernel to be set. It is null after construction.
-            ICOMediatorManaged res = _tormeraKernel.GetMediatorManaged();
-
-            return res;
+            return _tormeraKernel.GetMediatorManaged();
         }
 
         public virtual void OnNewDownloadItem(ICaptureCoreItem coreItem, ManagedTormeraItemState itemState)
         {
-            CapturedItem item = null;
-
             // This model subscribes to the item's state changes, so any activity or processing
             // change leads to UpdateStatusAsync.
             itemState.AddProcessingStateChangeListener(this);
             itemState.AddActivityChangeListener(this);
 
 
-            item = new CapturedItem(coreItem, itemState);
+            CapturedItem item = new CapturedItem(coreItem, itemState);
             item.ShouldNotifyDownloadState = true;
 
             // Download events go to the video or audio model according to the core item's type.
@@ -390,11 +372,9 @@ namespace Capture
 
         public virtual void OnNewDetectedItem(ICaptureCoreItem coreItem, ManagedTormeraItemState itemState)
         {
-            CapturedItem item = null;
-
             // Auto-detected items get no state listeners, no download hooks and no entry in the
             // master list. They go straight to the audio model.
-            item = new CapturedItem(coreItem, itemState);
+            CapturedItem item = new CapturedItem(coreItem, itemState);
 
             OnNewAutoDetectedItem(item);
         }
@@ -430,14 +410,7 @@ namespace Capture
 
         public virtual bool SaveItem(CapturedItem stream)
         {
-            bool res;
-            CapturedItemAction action = CapturedItemAction.cap_act_None;
-
-            action = CapturedItemAction.cap_act_Finalize;
-            res = DoActionForCaptureItem(stream, action);
-
-
-            return res;
+            return DoActionForCaptureItem(stream, CapturedItemAction.cap_act_Finalize);
         }
 
         public virtual void StopOrFinalizeItem(CapturedItem stream, IntPtr parentHwnd)
@@ -458,10 +431,8 @@ namespace Capture
         /// </summary>
         public CapturedItem FindItem(string tormeraId)
         {
-            CapturedItem item = null;
-            foreach (CapturedItem stream in allCapturedItems)
+            foreach (CapturedItem item in allCapturedItems)
             {
-                item = stream;
                 if (item.TormeraItem.TormeraID == tormeraId)
                 {
                     return item;
@@ -475,10 +446,8 @@ namespace Capture
         /// </summary>
         public CapturedItem FindItem(int id)
         {
-            CapturedItem item = null;
-            foreach (CapturedItem stream in allCapturedItems)
+            foreach (CapturedItem item in allCapturedItems)
             {
-                item = stream;
                 if (item.CoreItem.MetaWebId == id)
                 {
                     return item;
@@ -489,9 +458,7 @@ namespace Capture
 
         public CapturedItem FindVideoItem(int id)
         {
-            CapturedItem item = null;
-
-            item = FindItem(id);
+            CapturedItem item = FindItem(id);
             if (null != item)
             {
                 if (item.CoreItem.IsVideo)
@@ -505,9 +472,7 @@ namespace Capture
 
         public CapturedItem FindAudioItem(string tormeraId)
         {
-            CapturedItem item = null;
-
-            item = FindItem(tormeraId);
+            CapturedItem item = FindItem(tormeraId);
             if (null != item)
             {
                 if (!item.CoreItem.IsVideo)
@@ -604,10 +569,8 @@ namespace Capture
 
         public void OnCbUpdateDownloaded(string version)
         {
-            CbUpdate cbu = null;
-
             // One update object is shared by both models, so they see the same version.
-            cbu = new CbUpdate(_tormeraKernel, version);
+            CbUpdate cbu = new CbUpdate(_tormeraKernel, version);
 
             _videoDataModel.CbUpdate = cbu;
             _audioDataModel.CbUpdate = cbu;
@@ -647,7 +610,6 @@ namespace Capture
         {
             FeatureState audioFeatureState;
             FeatureState videoFeatureState;
-            CapturedItem item = null;
 
             // When both features are off, the active action status resets to NotStarted and item
             // states are not scanned.
@@ -663,10 +625,8 @@ namespace Capture
                 audioFeatureState = FeatureState.fstIdle;
                 videoFeatureState = FeatureState.fstIdle;
 
-                foreach (CapturedItem curItem in allCapturedItems)
+                foreach (CapturedItem item in allCapturedItems)
                 {
-                    item = curItem;
-
                     //item active
                     if(item.TormeraItem.isRunning() && (item.TormeraItem.ProcessingState != ProcessingStateType.ProcessingStateFinalizing))
                     {
@@ -712,9 +672,7 @@ namespace Capture
 
         protected void OnRemoveItem(int id)
         {
-            CapturedItem item = null;
-
-            item = FindItem(id);
+            CapturedItem item = FindItem(id);
             // The removal may already have been handled by an earlier queued call. That case is
             // ignored.
             if (null == item)
@@ -738,9 +696,7 @@ namespace Capture
         /// </summary>
         protected void OnStreamCreatedImpl(int id)
         {
-            CapturedItem item = null;
-
-            item = FindItem(id);
+            CapturedItem item = FindItem(id);
             if (null == item)
             {
                 return;
@@ -758,9 +714,7 @@ namespace Capture
 
         protected void OnStreamDestroyedImpl(int id)
         {
-            CapturedItem item = null;
-
-            item = FindItem(id);
+            CapturedItem item = FindItem(id);
             if (null == item)
             {
                 return;
@@ -778,9 +732,7 @@ namespace Capture
 
         protected void OnStreamStartedImpl(int id)
         {
-            CapturedItem item = null;
-
-            item = FindItem(id);
+            CapturedItem item = FindItem(id);
             if (null == item)
             {
                 return;
@@ -798,9 +750,7 @@ namespace Capture
 
         protected void OnStreamFinishedImpl(int id)
         {
-            CapturedItem item = null;
-
-            item = FindItem(id);
+            CapturedItem item = FindItem(id);
             if (null == item)
             {
                 return;
@@ -818,9 +768,7 @@ namespace Capture
 
         protected void OnStreamStoppedImpl(int id, bool failed)
         {
-            CapturedItem item = null;
-
-            item = FindItem(id);
+            CapturedItem item = FindItem(id);
             if (null == item)
             {
                 return;
@@ -838,9 +786,7 @@ namespace Capture
 
         protected void OnStreamRemovedImpl(int id)
         {
-            CapturedItem item = null;
-
-            item = FindItem(id);
+            CapturedItem item = FindItem(id);
             if (null == item)
             {
                 return;
@@ -857,9 +803,7 @@ namespace Capture
         }
         protected void OnStreamVideoWindowAttachedImpl(int id, IntPtr videoHWnd)
         {
-            CapturedItem item = null;
-
-            item = FindItem(id);
+            CapturedItem item = FindItem(id);
             if (null == item)
             {
                 return;
@@ -879,9 +823,7 @@ namespace Capture
 
         protected void OnStreamVisibilityChangedImpl(int id)
         {
-            CapturedItem item = null;
-
-            item = FindItem(id);
+            CapturedItem item = FindItem(id);
             if (null == item)
             {
                 return;

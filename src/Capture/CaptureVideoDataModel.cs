@@ -8,7 +8,6 @@ using ManagedConfig;
 using ManagedInterfaces;
 using TormeraComponents;
 using BelsaTra.Utils;
-using Capture;
 using System.Windows.Threading;
 
 
@@ -199,11 +198,9 @@ namespace Capture
         {
             if (QueuedMode.IsStarted)
             {
-                var managedItem = item.TormeraItem;
-
                 // The cast uses "as", so an item that is not a CaptureCoreTormeraItemBase gives
                 // null and the next line throws.
-                var captureCoreItem = managedItem as CaptureCore.CaptureCoreTormeraItemBase;
+                var captureCoreItem = item.TormeraItem as CaptureCore.CaptureCoreTormeraItemBase;
 
                 // In queued mode, only items that need an adaptive-streaming join are switched to
                 // Auto and handed to the queue.
@@ -287,7 +284,7 @@ namespace Capture
 
         public void OnDownloadStopped(CapturedItem item, DownloadResult result)
         {
-            UserDataEvents.SaveVideoResult hr = Module1.DownloadResult_CaptureToUDE(result);
+            UserDataEvents.SaveVideoResult saveVideoResult = Module1.DownloadResult_CaptureToUDE(result);
 			UserDataEvents.SaveVideoItemTags captureTag = CaptureConverters.Tags_CaptureCoreToUDE(item.CoreItem.Tags);
 
 			// FinishedItemStats is used as is and not copied, so the keys added below also land in
@@ -300,8 +297,7 @@ namespace Capture
             string type = item.TormeraItem.CurrentJobType.ToString();
             extraInfo["PpqJobType"] = type;
 
-            string tempString = item.IsStoppedByUser.ToString();
-            extraInfo["stoppedByUser"] = tempString;
+            extraInfo["stoppedByUser"] = item.IsStoppedByUser.ToString();
 
             // Reads the user-stop flag first, then clears it, so the next stop report for this
             // item starts from false.
@@ -317,9 +313,8 @@ namespace Capture
                     UpdateUDESessionExtra(ref extraInfo);
             }
 
-            UserDataEvents.SaveVideo_ItemStop(item.CoreItem.MetaWebId, item.CoreItem.SessionId, item.CoreItem.SiteHintSourceKey, hr, captureTag, extraInfo);
+            UserDataEvents.SaveVideo_ItemStop(item.CoreItem.MetaWebId, item.CoreItem.SessionId, item.CoreItem.SiteHintSourceKey, saveVideoResult, captureTag, extraInfo);
             GC.KeepAlive(this);
-            return;
         }
 
         //-----------------------------------------------------------------------
