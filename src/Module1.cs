@@ -20,18 +20,15 @@ internal partial class Module1 {
 	}
 
 	internal static unsafe void* GetUntypedDeleter(boost.detail.sp_counted_impl_p* counted) {
-		void* result = null;
-		return result;
+		return null;
 	}
 
 	internal static unsafe void* GetDeleter(boost.detail.sp_counted_impl_p* counted, type_info* type) {
-		void* result = null;
-		return result;
+		return null;
 	}
 
 	internal static unsafe void* GetLocalDeleter(boost.detail.sp_counted_impl_p* counted, type_info* type) {
-		void* result = null;
-		return result;
+		return null;
 	}
 
 	internal static unsafe void DisposeConverter(boost.detail.sp_counted_impl_p* counted) {
@@ -47,8 +44,7 @@ internal partial class Module1 {
 
 	internal static int _AfxInitManaged()
 	{
-		int result = 0;
-		return result;
+		return 0;
 	}
 
 	internal unsafe static void delete(void* p, void* place, c.__clr_placement_new_t placement)

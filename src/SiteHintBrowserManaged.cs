@@ -72,8 +72,7 @@ public class SiteHintBrowserManaged : SiteHintBrowser, IDisposable
 
     public override bool Launch(string url)
     {
-        bool retval = _browser.Launch(url);
-        return retval;
+        return _browser.Launch(url);
     }
 
     /// <summary>
@@ -102,20 +101,17 @@ public class SiteHintBrowserManaged : SiteHintBrowser, IDisposable
 
     public override bool IsRunning()
     {
-        bool retval = _browser.IsRunning();
-        return retval;
+        return _browser.IsRunning();
     }
 
     public override bool Kill()
     {
-        bool retval = _browser.Kill();
-        return retval;
+        return _browser.Kill();
     }
 
     public override bool Close()
     {
-        bool retval = _browser.Close();
-        return retval;
+        return _browser.Close();
     }
 
 	public override List<RecordingSpeed> GetRecordingSpeeds()

@@ -53,21 +53,18 @@ public class SiteHintPlayerAppManaged : SiteHintPlayerApp, IDisposable
     {
         get
         {
-            bool retval = _playerApp.IsInstalled;
-            return retval;
+            return _playerApp.IsInstalled;
         }
     }
 
     public override bool Launch()
     {
-        bool retval = _playerApp.Launch();
-        return retval;
+        return _playerApp.Launch();
     }
 
     public override bool IsRunning()
     {
-        bool retval = _playerApp.IsRunning();
-        return retval;
+        return _playerApp.IsRunning();
     }
 
     /// <summary>
@@ -82,20 +79,17 @@ public class SiteHintPlayerAppManaged : SiteHintPlayerApp, IDisposable
             mweRecordingQuality = MetaWebEx.RecordingQuality.RecordingQuality_Studio;
         }
 
-        bool retval = _playerApp.IsRestartNeededForRecordingQuality(mweRecordingQuality);
-        return retval;
+        return _playerApp.IsRestartNeededForRecordingQuality(mweRecordingQuality);
     }
 
     public override bool Kill()
     {
-        bool retval = _playerApp.Kill();
-        return retval;
+        return _playerApp.Kill();
     }
 
     public override bool Close()
     {
-        bool retval = _playerApp.Close();
-        return retval;
+        return _playerApp.Close();
     }
 
     public override List<RecordingQualityProfile> GetRecordingQualityProfiles()
@@ -146,14 +140,11 @@ public class SiteHintPlayerAppManaged : SiteHintPlayerApp, IDisposable
        oldMweProfile = _playerApp.GetRecordingQualityProfiles()[oldQualityProfileIndex];
        newMweProfile = _playerApp.GetRecordingQualityProfiles()[newQualityProfileIndex];
 
-       bool retval = _playerApp.IsRestartNeededForRecordingQualityProfile(oldMweProfile, newMweProfile);
-
-       return retval;
+       return _playerApp.IsRestartNeededForRecordingQualityProfile(oldMweProfile, newMweProfile);
     }
 
     public override bool BringToTop()
     {
-        bool retval = _playerApp.BringToTop();
-        return retval;
+        return _playerApp.BringToTop();
     }
 }

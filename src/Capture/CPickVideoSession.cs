@@ -66,8 +66,7 @@ namespace Capture
             // call do nothing.
             if(_pStickerList != null)
             {
-                PickVideoStickerListNative* pVideoStickerList = _pStickerList;
-                Cleanup_PickVideoStickerList(pVideoStickerList);
+                Cleanup_PickVideoStickerList(_pStickerList);
                 _pStickerList = null;
             }
         }
@@ -89,8 +88,7 @@ namespace Capture
             // item, or to null when the collection is empty.
             if (base.PerformanceInfo == item.CoreItem)
             {
-                CaptureCore.ICaptureCoreItem coreItem = _items.GetFront() != null ? _items.GetFront().CoreItem : null;
-                base.PerformanceInfo = coreItem;
+                base.PerformanceInfo = _items.GetFront() != null ? _items.GetFront().CoreItem : null;
             }
             HandleStreamDestroyed_PickVideoStickerList(_pStickerList, item);            
         }

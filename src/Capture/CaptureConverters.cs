@@ -15,7 +15,6 @@ namespace Capture
         /// </summary>
         public static Server_CaptureSessionsData SiteHints_ToCaptureSiteHints(MetaWebEx.SiteHints siteHints)
         {
-            MetaWebEx.SiteHint mweSiteHint = null;
             Server_CaptureSiteData captureSiteHint = null;
             string source = null;
             string sourceUrl = null;
@@ -23,10 +22,8 @@ namespace Capture
 
             Server_CaptureSessionsData captureSiteHints = new Server_CaptureSessionsData();
 
-            foreach (MetaWebEx.SiteHint hint in siteHints.Sites)
+            foreach (MetaWebEx.SiteHint mweSiteHint in siteHints.Sites)
             {
-                mweSiteHint = (MetaWebEx.SiteHint)hint;
-
                 captureMethod = Module1.CaptureMethod_MWE2Capture(mweSiteHint.Method);
                 // Hints whose method converts to CSM_All are dropped entirely, so they never reach
                 // Server_Sites.
@@ -36,7 +33,7 @@ namespace Capture
                     sourceUrl = mweSiteHint.Url;
                     captureSiteHint = new Server_CaptureSiteData(source, sourceUrl, captureMethod, mweSiteHint.SourceKey);
                     captureSiteHint.GroupName = mweSiteHint.GroupName;
-                    ((Server_CaptureMethodData)captureSiteHint).Text1 = mweSiteHint.Text1;
+                    captureSiteHint.Text1 = mweSiteHint.Text1;
                     captureSiteHint.MovieNameQuality = Module1.MovieNameQuality_MWE2Capture(mweSiteHint.MovieNameQuality);
                     captureSiteHint.EnableHighSpeedHooking = mweSiteHint.EnableHighSpeedHooking;
                     captureSiteHint.HideInitialTagsDialog = mweSiteHint.HideInitialTagsDialog;
@@ -48,7 +45,7 @@ namespace Capture
                     captureSiteHint.LightHighImportanceTooltipBitmap = mweSiteHint.LightHighImportanceTooltipBitmap;
                     captureSiteHint.HighImportanceText = mweSiteHint.HighImportanceText;
                     captureSiteHint.HideVolumeControls = mweSiteHint.HideVolumeControls;
-                    ((Server_CaptureMethodData)captureSiteHint).TooltipIcon = mweSiteHint.TooltipIcon;
+                    captureSiteHint.TooltipIcon = mweSiteHint.TooltipIcon;
                     captureSiteHint.Popular = mweSiteHint.Popular;
 
                     // The two skin logo bitmaps are read by property name through reflection. If
@@ -99,16 +96,12 @@ namespace Capture
         public static List<SiteHintBrowser> Browsers_MWEToCapture(List<MetaWebEx.SiteHintBrowser> browsers)
         {            
             SiteHintBrowser siteHintBrowser = null;
-            List<SiteHintBrowser> siteHintBrowsers = null;
-            siteHintBrowsers = new List<SiteHintBrowser>();
-
-            MetaWebEx.SiteHintBrowser mweSiteHintBrowser = null;
+            List<SiteHintBrowser> siteHintBrowsers = new List<SiteHintBrowser>();
 
             if (browsers != null)
             {                
-                foreach (MetaWebEx.SiteHintBrowser browser in browsers)
+                foreach (MetaWebEx.SiteHintBrowser mweSiteHintBrowser in browsers)
                 {
-                    mweSiteHintBrowser = (MetaWebEx.SiteHintBrowser)browser;
                     siteHintBrowser = new SiteHintBrowserManaged(mweSiteHintBrowser);
                     // Speeds are cached on the wrapper at conversion time; later changes in the
                     // source browser are not reflected until the hints are converted again.
@@ -127,16 +120,12 @@ namespace Capture
         public static List<SiteHintPlayerApp> PlayerApps_MWEToCapture(List<MetaWebEx.SiteHintPlayerApp> playerApps)
         {
             SiteHintPlayerApp siteHintPlayerApp = null;
-            List<SiteHintPlayerApp> siteHintPlayerApps = null;
-            siteHintPlayerApps = new List<SiteHintPlayerApp>();
-
-            MetaWebEx.SiteHintPlayerApp mweSiteHintPlayerApp = null;
+            List<SiteHintPlayerApp> siteHintPlayerApps = new List<SiteHintPlayerApp>();
 
             if (playerApps != null)
             {
-                foreach (MetaWebEx.SiteHintPlayerApp playerApp in playerApps)
+                foreach (MetaWebEx.SiteHintPlayerApp mweSiteHintPlayerApp in playerApps)
                 {
-                    mweSiteHintPlayerApp = (MetaWebEx.SiteHintPlayerApp)playerApp;
                     siteHintPlayerApp = new SiteHintPlayerAppManaged(mweSiteHintPlayerApp);
 
                     // Both the profiles and the speeds are fetched once and stored. A null list
@@ -176,8 +165,7 @@ namespace Capture
         /// </summary>
         public static SaveVideoItemTags Tags_CaptureCoreToUDE(ICaptureCoreItemTags coreTags)
         {
-            SaveVideoItemTags udeTags = null;
-            udeTags = new SaveVideoItemTags();
+            SaveVideoItemTags udeTags = new SaveVideoItemTags();
             udeTags.Artist = coreTags.Artist;
             udeTags.Title = coreTags.Title;
             udeTags.Album = coreTags.Album;
@@ -213,7 +201,6 @@ namespace Capture
         public static List<MetaWebEx.AlternativeQualityFormat> AlternativeQualityFormatList_ManagedToMME(List<TormeraComponents.PrimaryAlternativeQualityFormat> listManaged)
         {
             List<MetaWebEx.AlternativeQualityFormat> mweList = new List<MetaWebEx.AlternativeQualityFormat>();
-            List<MetaWebEx.AlternativeQualityFormat> retList = null;
             MetaWebEx.AlternativeQualityFormat mweFormat;
 
             if (listManaged != null)
@@ -225,9 +212,7 @@ namespace Capture
                 }
             }
 
-            retList = mweList;
-
-            return retList;
+            return mweList;
         }
 
         /// <summary>
@@ -236,13 +221,8 @@ namespace Capture
         public static MetaWebEx.SiteHintBrowser.LaunchParams LaunchParams_Capture2MWE(LaunchParams captureParams)
         {
             MetaWebEx.SiteHintBrowser.LaunchParams mweParams = null;
-            MetaWebEx.SiteHintBrowser.LaunchParams retParams = null;
 
-            if (captureParams == null)
-            {
-                retParams = null;
-            }
-            else
+            if (captureParams != null)
             {
                 mweParams = new MetaWebEx.SiteHintBrowser.LaunchParams();
                 mweParams.Url = captureParams.Url;
@@ -256,11 +236,9 @@ namespace Capture
                 mweParams.CaptureSubtitles = captureParams.ApplySubtitlesWorkaround;   
                 mweParams.PrepareForHighSpeedVideoRecording = captureParams.PrepareForHighSpeedVideoRecording;  
                 mweParams.AdvancedSplitting = captureParams.PrepareForAdvancedSplitting;
-
-                retParams = mweParams;
             }
 
-            return retParams;
+            return mweParams;
         }
 
         /// <summary>
@@ -269,13 +247,8 @@ namespace Capture
         public static RunningParams RunningParams_MWE2Capture(MetaWebEx.SiteHintBrowser.RunningParams mweParams)
         {
             RunningParams captureParams = null;
-            RunningParams retParams = null;
 
-            if (mweParams == null)
-            {
-                retParams = null;
-            }
-            else
+            if (mweParams != null)
             {
                 captureParams = new RunningParams();
                 captureParams.NoSandbox = mweParams.NoSandbox;
@@ -284,11 +257,9 @@ namespace Capture
                 captureParams.SubtitlesWorkaroundApplied = mweParams.SubtitlesWorkaroundApplied;
                 captureParams.IsPreparedForHighSpeedVideoRecording = mweParams.IsPreparedForHighSpeedVideoRecording;
                 captureParams.IsAdvancedSplittingAvailable = mweParams.IsAdvancedSplittingAvailable;
-
-                retParams = captureParams;
             }
 
-            return retParams;
+            return captureParams;
         }
 
         /// <summary>
@@ -297,22 +268,15 @@ namespace Capture
         public static VideoUrlRecorderItem UrlRecorderItem_MWE2Capture(MetaWebEx.UrlRecorderItem mweUrl)
         {
             VideoUrlRecorderItem captureUrl = null;
-            VideoUrlRecorderItem retUrl = null;
 
-            if (mweUrl == null)
-            {
-                retUrl = null;
-            }
-            else
+            if (mweUrl != null)
             {
                 captureUrl = new VideoUrlRecorderItem();
                 captureUrl.Url = mweUrl.Url;
                 captureUrl.Id = mweUrl.Id;
-
-                retUrl = captureUrl;
             }
 
-            return retUrl;
+            return captureUrl;
         }
 
         /// <summary>
@@ -322,7 +286,6 @@ namespace Capture
         public static List<MetaWebEx.UrlRecorderItem> UrlRecorderItemList_Capture2MWE(List<VideoUrlRecorderItem> urlList)
         {
             List<MetaWebEx.UrlRecorderItem> mweList = new List<MetaWebEx.UrlRecorderItem>();
-            List<MetaWebEx.UrlRecorderItem> retList = null;
             MetaWebEx.UrlRecorderItem mweUrl = null;
 
             foreach (var urlItem in urlList)
@@ -331,9 +294,7 @@ namespace Capture
                 mweList.Add(mweUrl);
             }
 
-            retList = mweList;
-
-            return retList;
+            return mweList;
         }
 
         /// <summary>
@@ -342,21 +303,15 @@ namespace Capture
         public static MetaWebEx.UrlRecorderItem UrlRecorderItem_Capture2MWE(VideoUrlRecorderItem url)
         {
             MetaWebEx.UrlRecorderItem mweUrl = null;
-            MetaWebEx.UrlRecorderItem retUrl = null;
 
-            if (url == null)
-            {
-                retUrl = null;
-            }
-            else
+            if (url != null)
             {
                 mweUrl = new MetaWebEx.UrlRecorderItem();
                 mweUrl.Url = url.Url;
                 mweUrl.Id = url.Id;
-                retUrl = mweUrl;
             }
 
-            return retUrl;
+            return mweUrl;
         }
 
     }

@@ -113,13 +113,11 @@ class BrowserUrlMonitorListener : MetaWebEx.IBrowsersUrlsMonitorListener
     /// </summary>
     public static BrowserUrl BrowserUrl_MWE2Capture(MetaWebEx.UrlInfo mweUrl)
     {
-
-        BrowserUrl url = null;
         // A null input gives null rather than an empty BrowserUrl.
         if (mweUrl == null)
             return null;
 
-        url = new BrowserUrl();
+        BrowserUrl url = new BrowserUrl();
         url.Url = mweUrl.Url;
         url.BrowserId = mweUrl.BrowserId;
         url.SiteHintSourceKey = mweUrl.SiteHintSourceKey;
@@ -133,8 +131,7 @@ class BrowserUrlMonitorListener : MetaWebEx.IBrowsersUrlsMonitorListener
         if (mweUrl == null)
             return String.Empty;
         // Log form: [queueRecordable|browserId|sourceKey|url]. A null input gives an empty string.
-        var retString = String.Format("[{0}|{1}|{2}|{3}]", mweUrl.IsQueueRecordable, mweUrl.BrowserId, mweUrl.SiteHintSourceKey, mweUrl.Url);
-        return retString;
+        return String.Format("[{0}|{1}|{2}|{3}]", mweUrl.IsQueueRecordable, mweUrl.BrowserId, mweUrl.SiteHintSourceKey, mweUrl.Url);
 
     }
 
@@ -159,8 +156,7 @@ class BrowserUrlMonitorListener : MetaWebEx.IBrowsersUrlsMonitorListener
     {
         if (mweTags == null)
             return String.Empty;
-        var retString = String.Format("[{0}|{1}|{2}|{3}|{4}]", mweTags.Title, mweTags.Serie, mweTags.Episode, mweTags.Episode_nr, mweTags.Type);
-        return retString;
+        return String.Format("[{0}|{1}|{2}|{3}|{4}]", mweTags.Title, mweTags.Serie, mweTags.Episode, mweTags.Episode_nr, mweTags.Type);
     }
 }
 

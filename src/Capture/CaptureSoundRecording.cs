@@ -17,8 +17,7 @@ namespace Capture
         {
             get
             {
-                bool retval = _dataModel.IsStreamRecorderHooking();                
-                return retval;
+                return _dataModel.IsStreamRecorderHooking();
             }
         }
 
@@ -26,8 +25,7 @@ namespace Capture
         {
             get
             {
-                bool retval = _dataModel.IsStreamRecorderOptimizedForAudiobooks();
-                return retval;
+                return _dataModel.IsStreamRecorderOptimizedForAudiobooks();
             }
             set
             {
@@ -48,8 +46,7 @@ namespace Capture
         {
             get
             {
-                bool retval = _dataModel.IsStudioQualityRecordingEnabled();
-                return retval;
+                return _dataModel.IsStudioQualityRecordingEnabled();
             }
             set
             {
@@ -72,8 +69,7 @@ namespace Capture
         {
             get
             {
-                 double retval = _dataModel.GetRecordingSpeedValue().AccurateSpeed;
-                return retval;
+                return _dataModel.GetRecordingSpeedValue().AccurateSpeed;
             }
             set
             {
@@ -91,8 +87,7 @@ namespace Capture
         protected override SoundRecordingStream CreateStream(int streamId)
         {
             // Each stream shares the same data model; only the id differs.
-            SoundRecordingStream retval = new CSoundRecordingStream(_dataModel, streamId);
-            return retval;
+            return new CSoundRecordingStream(_dataModel, streamId);
         }
     }
 

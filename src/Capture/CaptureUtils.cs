@@ -51,17 +51,13 @@ namespace Capture
         /// </summary>
         public void GetStats(List<string> props, Dictionary<string, string> stats)
         {
-            string key = null;
-
             if ((stats == null) || (props == null))
             {
                 return;
             }
 
-            foreach (var prop in props)
+            foreach (var key in props)
             {
-                key = prop;
-
                 if (_stats.ContainsKey(key))
                 {
                     stats[key] = _stats[key];

@@ -78,9 +78,7 @@ namespace Capture
 
         private MetaWebEx.AudioRecordingSettings GetMetaWebSettingsForAudio(AudioRecordingSettings recordingSettings)
         {
-            MetaWebEx.AudioRecordingSettings metaWebExAudioRecordingSettings = null;
-
-            metaWebExAudioRecordingSettings = new MetaWebEx.AudioRecordingSettings();
+            MetaWebEx.AudioRecordingSettings metaWebExAudioRecordingSettings = new MetaWebEx.AudioRecordingSettings();
             metaWebExAudioRecordingSettings.HighSpeed = recordingSettings.HighSpeed;
             metaWebExAudioRecordingSettings.RemoteControl = recordingSettings.RemoteControl;
             metaWebExAudioRecordingSettings.TagsFromStreamingService = recordingSettings.TagsFromStreamingService;
@@ -94,9 +92,7 @@ namespace Capture
         /// </summary>
         private MetaWebEx.VideoRecordingSettings GetMetaWebSettingsForVideo(VideoRecordingSettings recordingSettings)
         {
-            MetaWebEx.VideoRecordingSettings metaWebExVideoRecordingSettings = null;
-
-            metaWebExVideoRecordingSettings = new MetaWebEx.VideoRecordingSettings();
+            MetaWebEx.VideoRecordingSettings metaWebExVideoRecordingSettings = new MetaWebEx.VideoRecordingSettings();
             metaWebExVideoRecordingSettings.HighSpeed = recordingSettings.HighSpeed;
             metaWebExVideoRecordingSettings.ForceFullHD = recordingSettings.ForceFullHD;
             metaWebExVideoRecordingSettings.Enable6chAudio = recordingSettings.Enable6chAudio;
@@ -106,9 +102,7 @@ namespace Capture
 
         private ManagedInterfaces.AudioInfoBoxSettings GetManagedAudioInfoBoxSettings(MetaWebEx.AudioInfoBoxSettings metaWebExAudioInfoBoxSettings)
         {
-            ManagedInterfaces.AudioInfoBoxSettings managedAudioInfoBoxSettings = null;
-
-            managedAudioInfoBoxSettings = new ManagedInterfaces.AudioInfoBoxSettings();
+            ManagedInterfaces.AudioInfoBoxSettings managedAudioInfoBoxSettings = new ManagedInterfaces.AudioInfoBoxSettings();
             managedAudioInfoBoxSettings.ShowWarningPanel = metaWebExAudioInfoBoxSettings.ShowWarningPanel;
             managedAudioInfoBoxSettings.WarningSections = GetManagedWarningSections(metaWebExAudioInfoBoxSettings.WarningSections);
             managedAudioInfoBoxSettings.ShowBackgroundRecordingOption = metaWebExAudioInfoBoxSettings.ShowBackgroundRecordingOption;
@@ -127,9 +121,7 @@ namespace Capture
         /// </summary>
         private ManagedInterfaces.VideoInfoBoxSettings GetManagedVideoInfoBoxSettings(MetaWebEx.VideoInfoBoxSettings metaWebExVideoInfoBoxSettings)
         {
-            ManagedInterfaces.VideoInfoBoxSettings managedVideoInfoBoxSettings = null;
-
-            managedVideoInfoBoxSettings = new ManagedInterfaces.VideoInfoBoxSettings();
+            ManagedInterfaces.VideoInfoBoxSettings managedVideoInfoBoxSettings = new ManagedInterfaces.VideoInfoBoxSettings();
             managedVideoInfoBoxSettings.ShowWarningPanel = metaWebExVideoInfoBoxSettings.ShowWarningPanel;
             managedVideoInfoBoxSettings.WarningSections = GetManagedWarningSections(metaWebExVideoInfoBoxSettings.WarningSections);
 
@@ -142,8 +134,7 @@ namespace Capture
         /// </summary>
         private List<ManagedInterfaces.WarningSection> GetManagedWarningSections(List<MetaWebEx.WarningSection> metaWebExWarningSection)
         {
-            List<ManagedInterfaces.WarningSection> managedwarningSection = null;
-            managedwarningSection = new List<ManagedInterfaces.WarningSection>();
+            List<ManagedInterfaces.WarningSection> managedwarningSection = new List<ManagedInterfaces.WarningSection>();
 
             foreach (MetaWebEx.WarningSection warningSection in metaWebExWarningSection)
             {
@@ -154,9 +145,7 @@ namespace Capture
 
         private ManagedInterfaces.WarningSection GetManagedWarningSection(MetaWebEx.WarningSection metaWebExWarningSection)
         {
-            ManagedInterfaces.WarningSection managedWarningSection = null;
-
-            managedWarningSection = new ManagedInterfaces.WarningSection();
+            ManagedInterfaces.WarningSection managedWarningSection = new ManagedInterfaces.WarningSection();
             managedWarningSection.Id = metaWebExWarningSection.Id;
             managedWarningSection.Show = metaWebExWarningSection.Show;
             managedWarningSection.Logo = metaWebExWarningSection.Logo;

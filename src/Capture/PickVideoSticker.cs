@@ -40,8 +40,7 @@ namespace Capture
             [return: MarshalAs(UnmanagedType.I1)]
             get
             {         
-                bool b = _isVisible;
-                return b;                
+                return _isVisible;
             }
             [param: MarshalAs(UnmanagedType.I1)]
             set
@@ -63,8 +62,7 @@ namespace Capture
             [return: MarshalAs(UnmanagedType.I1)]
             get
             {
-                bool b = _isAlert;
-                return b;
+                return _isAlert;
             }
             [param: MarshalAs(UnmanagedType.I1)]
             set
@@ -79,8 +77,7 @@ namespace Capture
         {
             get
             {
-                IVideoStickerFrame frame = _frame;
-                return frame;
+                return _frame;
             }
         }
 
@@ -88,8 +85,7 @@ namespace Capture
         {
             get
             {
-                int itemp = 3;
-                return itemp;
+                return 3;
             }
         }
 
@@ -149,8 +145,7 @@ namespace Capture
             [return: MarshalAs(UnmanagedType.I1)]
             get
             {
-                bool b = _isLocked;
-                return b;
+                return _isLocked;
             }
             [param: MarshalAs(UnmanagedType.I1)]
             set
@@ -169,8 +164,7 @@ namespace Capture
             [return: MarshalAs(UnmanagedType.I1)]
             get
             {
-                bool b = _isDetached;
-                return b;
+                return _isDetached;
             }
             [param: MarshalAs(UnmanagedType.I1)]
             set
@@ -184,8 +178,7 @@ namespace Capture
             [return: MarshalAs(UnmanagedType.I1)]
             get
             {
-                bool b = _area.IsFullscreen;
-                return b;
+                return _area.IsFullscreen;
             }
             [param: MarshalAs(UnmanagedType.I1)]
             set
@@ -200,8 +193,7 @@ namespace Capture
         {
             get
             {
-                IRecordScreenVideoArea area = _area;
-                return area;
+                return _area;
             }
         }
 
@@ -224,8 +216,7 @@ namespace Capture
         {
             get
             {
-                IVideoStickerHeader header = _headerFullFeatured;
-                return header;
+                return _headerFullFeatured;
             }
         }
 
@@ -233,8 +224,7 @@ namespace Capture
         {
             get
             {
-                IVideoStickerHeader header = _headerMinimalistic;
-                return header;
+                return _headerMinimalistic;
             }
         }
 
@@ -245,8 +235,7 @@ namespace Capture
             {
                 // All three must hold; for example locked and alerting but attached still gives
                 // the full-featured header.
-                bool b = (_isLocked && IsAlert && _isDetached) ? true : false;
-                return b;
+                return _isLocked && IsAlert && _isDetached;
             }
         }
 
@@ -317,8 +306,7 @@ namespace Capture
         {
             get
             {
-                int itemp = _left;
-                return itemp;
+                return _left;
             }
             set
             {
@@ -334,8 +322,7 @@ namespace Capture
         {
             get
             {
-                int itemp = _top;
-                return itemp;
+                return _top;
             }
             set
             {
@@ -351,8 +338,7 @@ namespace Capture
         {
             get
             {
-                int iRetVal = _width;
-                return iRetVal;
+                return _width;
             }
             set
             {
@@ -364,8 +350,7 @@ namespace Capture
         {
             get
             {
-                int iRetVal = _height;
-                return iRetVal;
+                return _height;
             }
             set
             {
@@ -378,8 +363,7 @@ namespace Capture
             [return: MarshalAs(UnmanagedType.I1)]
             get
             {
-                bool b = _isLocked;
-                return b;
+                return _isLocked;
             }
             [param: MarshalAs(UnmanagedType.I1)]
             set
@@ -394,23 +378,18 @@ namespace Capture
             get
             {
                 // A pick-video header is never detached.
-                bool b = false;
-                return b;  
+                return false;
             }
         }
 
         unsafe virtual public int GetScaledY(int y)
         {
-            int itemp = HighDpiScaler_getScaledY(_scaler, y);
-            int iRetVal = itemp;
-            return iRetVal;
+            return HighDpiScaler_getScaledY(_scaler, y);
         }
 
         unsafe virtual public int GetScaledBackY(int y)
         {
-            int itemp = HighDpiScaler_getScaledBackY(_scaler, y);
-            int iRetVal = itemp;
-            return iRetVal;
+            return HighDpiScaler_getScaledBackY(_scaler, y);
         }
 
         /// <summary>
@@ -436,16 +415,14 @@ namespace Capture
         {
             // Locked headers shift right by border plus safety margin, e.g. border 3 and margin 5
             // give 8; unlocked give 3.
-            int newLeftAdjustment = IsLocked ? _borderThickness + _safetyMarginWhenLocked : _borderThickness;
-            return newLeftAdjustment;
+            return IsLocked ? _borderThickness + _safetyMarginWhenLocked : _borderThickness;
         }
 
         protected int GetTopAdjustment()
         {
             // The top shift mirrors the left one but upward, e.g. -8 when locked with border 3 and
             // margin 5.
-            int newTopAdjustment = IsLocked ? -_borderThickness - _safetyMarginWhenLocked : -_borderThickness;
-            return newTopAdjustment;
+            return IsLocked ? -_borderThickness - _safetyMarginWhenLocked : -_borderThickness;
         }
 
         protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
@@ -513,8 +490,7 @@ namespace Capture
             [return: MarshalAs(UnmanagedType.I1)]
             get
             {
-                bool b = _isLocked;
-                return b;
+                return _isLocked;
             }
             [param: MarshalAs(UnmanagedType.I1)]
             set
@@ -530,8 +506,7 @@ namespace Capture
             [return: MarshalAs(UnmanagedType.I1)]
             get
             {
-                bool b = hasAutoHide;
-                return b;
+                return hasAutoHide;
             }
             [param: MarshalAs(UnmanagedType.I1)]
             set
@@ -545,8 +520,7 @@ namespace Capture
             [return: MarshalAs(UnmanagedType.I1)]
             get
             {
-                bool b = isAutoHidden;
-                return b;
+                return isAutoHidden;
             }
             [param: MarshalAs(UnmanagedType.I1)]
             set
@@ -563,8 +537,7 @@ namespace Capture
             [return: MarshalAs(UnmanagedType.I1)]
             get
             {
-                bool b = isAttached;
-                return b;
+                return isAttached;
             }
             [param: MarshalAs(UnmanagedType.I1)]
             set
@@ -584,8 +557,7 @@ namespace Capture
             [return: MarshalAs(UnmanagedType.I1)]
             get
             {
-                bool b = isOverlapped;
-                return b;
+                return isOverlapped;
             }
             [param: MarshalAs(UnmanagedType.I1)]
             set
@@ -617,8 +589,7 @@ namespace Capture
             [return: MarshalAs(UnmanagedType.I1)]
             get
             {
-                bool b = hasOneItem;
-                return b;
+                return hasOneItem;
             }
             [param: MarshalAs(UnmanagedType.I1)]
             set
@@ -635,8 +606,7 @@ namespace Capture
         {
             get
             {
-                CapturedItem item = frontItem;
-                return item;
+                return frontItem;
             }
             set
             {
@@ -652,8 +622,7 @@ namespace Capture
         {
             get
             {
-                ICapturedItemSaver itemSaver = this.itemSaver;
-                return itemSaver;
+                return this.itemSaver;
             }
         }
 
@@ -661,8 +630,7 @@ namespace Capture
         {
             get
             {
-                IVideoStickerHeader header = this.header;
-                return header;
+                return this.header;
             }
         }
 

@@ -40,32 +40,28 @@ namespace Capture
         {
             get
             {
-                var retVal = recordingSpeed.Id;
-                return retVal;
+                return recordingSpeed.Id;
             }
         }
         public override string Title
         {
             get
             {
-                var retVal = recordingSpeed.Title;
-                return retVal;
+                return recordingSpeed.Title;
             }
         }
         public override uint Speed
         {
             get
             {
-                var retVal = recordingSpeed.Speed;
-                return retVal;
+                return recordingSpeed.Speed;
             }
         }
         public override double AccurateSpeed
         {
             get
             {                
-                var retVal = recordingSpeed.AccurateSpeed;
-                return retVal;
+                return recordingSpeed.AccurateSpeed;
             }
         }
         public override bool IsDefault
@@ -73,8 +69,7 @@ namespace Capture
             [return: MarshalAs(UnmanagedType.I1)]
             get
             {
-                var retVal = recordingSpeed.IsDefault;
-                return retVal;
+                return recordingSpeed.IsDefault;
             }
         }
         public override bool IsShowWarning
@@ -82,8 +77,7 @@ namespace Capture
             [return: MarshalAs(UnmanagedType.I1)]
             get
             {
-                var retVal = recordingSpeed.IsShowWarning;
-                return retVal;
+                return recordingSpeed.IsShowWarning;
             }
         }
 
@@ -93,8 +87,7 @@ namespace Capture
         /// </summary>
         public MetaWebEx.RecordingSpeed GetMetaWebExRecordingSpeed()
         {
-            var retVal = recordingSpeed;
-            return retVal;
+            return recordingSpeed;
         }
 
         /// <summary>
@@ -139,16 +132,14 @@ public class RecordingQualityProfileManaged : Capture.RecordingQualityProfile, I
     {
         get
         {
-            var retVal = recordingQualityProfile.Id;
-            return retVal;
+            return recordingQualityProfile.Id;
         }
     }
     public override string Title
     {
         get
         {
-            var retVal = recordingQualityProfile.Title;
-            return retVal;
+            return recordingQualityProfile.Title;
         }
     }
     public override bool IsDefault
@@ -156,8 +147,7 @@ public class RecordingQualityProfileManaged : Capture.RecordingQualityProfile, I
         [return: MarshalAs(UnmanagedType.I1)]
         get
         {
-            var retVal = recordingQualityProfile.IsDefault;
-            return retVal;
+            return recordingQualityProfile.IsDefault;
         }
     }
     public override bool IsLossless
@@ -165,64 +155,56 @@ public class RecordingQualityProfileManaged : Capture.RecordingQualityProfile, I
         [return: MarshalAs(UnmanagedType.I1)]
         get
         {
-            var retVal = recordingQualityProfile.IsLossless;
-            return retVal;
+            return recordingQualityProfile.IsLossless;
         }
     }
     public override int BitRate
     {
         get
         {
-            var retVal = recordingQualityProfile.BitRate;
-            return retVal;
+            return recordingQualityProfile.BitRate;
         }
     }
     public override int SampleRate
     {
         get
         {
-            var retVal = recordingQualityProfile.SampleRate;
-            return retVal;
+            return recordingQualityProfile.SampleRate;
         }
     }
     public override int BitsPerSample
     {
         get
         {
-            var retVal = recordingQualityProfile.BitsPerSample;
-            return retVal;
+            return recordingQualityProfile.BitsPerSample;
         }
     }
     public override string SuggestedEncodingProfile
     {
         get
         {
-            var retVal = recordingQualityProfile.SuggestedEncodingProfile;
-            return retVal;
+            return recordingQualityProfile.SuggestedEncodingProfile;
         }
     }
     public override string SuggestedEncodingMetaProfile
     {
         get
         {
-            var retVal = recordingQualityProfile.SuggestedEncodingMetaProfile;
-            return retVal;
+            return recordingQualityProfile.SuggestedEncodingMetaProfile;
         }
     }
     public override string AbstractQualityProfile
     {
         get
         {
-            var retVal = recordingQualityProfile.AbstractQualityProfile;
-            return retVal;
+            return recordingQualityProfile.AbstractQualityProfile;
         }
     }
     public override string Format
     {
         get
         {
-            var retVal = recordingQualityProfile.Format;
-            return retVal;
+            return recordingQualityProfile.Format;
         }
     }
 
