@@ -42,23 +42,17 @@ public class DisplayResolutionManagerManaged : IDisplayResolutionManager, IDispo
         if (null == _displayResolutionManager)
             return false;
         
-        List<MetaWebEx.DisplayResolutions> dri = null;
-        MetaWebEx.DisplayResolutions enumParam = null;
-        DisplayResolutions enumValue = null;
+        List<MetaWebEx.DisplayResolutions> mweResolutionsPerDisplay = null;
 
         // The out list is copied item by item through Module1.DisplayResolutions_MWE2Capture. The
         // caller only sees a fresh list on success.
-        if(_displayResolutionManager.GetDisplayResolutions(out dri))
+        if(_displayResolutionManager.GetDisplayResolutions(out mweResolutionsPerDisplay))
         {
             resolutionsPerDisplay = new List<DisplayResolutions>();
 
-            foreach(var x in dri)
+            foreach(var mweDisplayResolutions in mweResolutionsPerDisplay)
             {
-                enumParam = x as MetaWebEx.DisplayResolutions;
-
-                enumValue = Module1.DisplayResolutions_MWE2Capture(enumParam);
-            
-                resolutionsPerDisplay.Add(enumValue);
+                resolutionsPerDisplay.Add(Module1.DisplayResolutions_MWE2Capture(mweDisplayResolutions));
             }
 
             // Keeps this wrapper reachable until the native call and the conversion have finished.

@@ -61,13 +61,9 @@ public class SiteHintBrowserManaged : SiteHintBrowser, IDisposable
 
     public override bool Launch(Capture.LaunchParams param)
     {
-        MetaWebEx.SiteHintBrowser browser = _browser;
-        bool retval;
-
         MetaWebEx.SiteHintBrowser.LaunchParams browserParam = Capture.CaptureConverters.LaunchParams_Capture2MWE(param);
 
-        retval = browser.Launch(browserParam);
-        return retval;
+        return _browser.Launch(browserParam);
     }
 
     public override bool Launch(string url)
@@ -83,8 +79,6 @@ public class SiteHintBrowserManaged : SiteHintBrowser, IDisposable
     {
         bool retval;
         MetaWebEx.SiteHintBrowser.RunningParams browserParam = null;
-
-        browserParam = null;
 
         if (_browser.IsRunning(ref browserParam))
         {

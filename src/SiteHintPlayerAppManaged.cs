@@ -135,8 +135,6 @@ public class SiteHintPlayerAppManaged : SiteHintPlayerApp, IDisposable
         MetaWebEx.RecordingQualityProfile oldMweProfile;
         MetaWebEx.RecordingQualityProfile newMweProfile = null;
 
-        oldMweProfile = null;
-        
        oldMweProfile = _playerApp.GetRecordingQualityProfiles()[oldQualityProfileIndex];
        newMweProfile = _playerApp.GetRecordingQualityProfiles()[newQualityProfileIndex];
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.Runtime.InteropServices;
 using System.Windows;
@@ -245,8 +244,7 @@ namespace Capture
         /// </summary>
         unsafe public void OnScreenCaptureAreaChanged()
         {
-            OnScreenCaptureAreaChangedDelegate del = null;
-            del = delegate() { OnScreenCaptureAreaChangedImpl();};
+            OnScreenCaptureAreaChangedDelegate del = delegate() { OnScreenCaptureAreaChangedImpl();};
             UIDispatcher.Dispatcher.BeginInvoke(DispatcherPriority.Normal, del);                                    
         }
 
@@ -458,8 +456,7 @@ namespace Capture
         ICapturedItemSaver itemSaver;
         
         /// <summary>
-        /// The sticker tracks the session's item collection; the cast assumes it is an
-        /// ObservableCollection of CapturedItem.
+        /// The sticker tracks the session's item collection.
         /// </summary>
         unsafe public PickVideoStickerManaged(CaptureSessionItemCollection items, ICapturedItemSaver itemSaver)
         {
@@ -467,7 +464,7 @@ namespace Capture
             this.itemSaver = itemSaver;                                    
             pCaptureArea = null;            
             header = new PickVideoStickerHeader(BorderThickness);
-            ((ObservableCollection< CapturedItem >)items).CollectionChanged += new System.Collections.Specialized.NotifyCollectionChangedEventHandler(OnCollectionChanged);            
+            items.CollectionChanged += OnCollectionChanged;            
         }
         
         unsafe public void Init(IScreenCaptureArea* pScreenCaptureArea, double headerScaleFactor, double frameScaleFactor)
@@ -569,8 +566,7 @@ namespace Capture
 
         virtual public void onVideoStickerWindowClosed()
         {
-            CapturedItem front = null;
-            front = FrontItem;
+            CapturedItem front = FrontItem;
             if (front != null)
             {
                 // Hooked captures tell the saver that the window closed before the front item is
@@ -652,8 +648,7 @@ namespace Capture
             {
                 // Alert follows whether the front item is downloading; with no front item the
                 // previous alert state stays.
-                bool isAlert = FrontItem.TormeraItem.IsDownloading;
-                IsAlert = isAlert;
+                IsAlert = FrontItem.TormeraItem.IsDownloading;
             }
         }
 
@@ -663,7 +658,7 @@ namespace Capture
             HasOneItem = items.HasOneItem();
             // Visible only when attached, not auto-hidden, not overlapped and holding at least one
             // item.
-            IsVisible = (IsAttached && !IsAutoHidden && !IsOverlapped && items.HasItems()) ? true : false;  
+            IsVisible = (IsAttached && !IsAutoHidden && !IsOverlapped && items.HasItems());  
         }
     }
 }
