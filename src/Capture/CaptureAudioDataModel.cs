@@ -52,7 +52,7 @@ namespace Capture
 
         private void DisposeNative()
         {
-            ((IDisposable)this).Dispose();
+            Dispose();
         }
 
         public override void StartOperations()

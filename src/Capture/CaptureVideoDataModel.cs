@@ -29,7 +29,7 @@ namespace Capture
 
         protected void disposeManaged()
         {
-            ((IDisposable)this).Dispose();
+            Dispose();
         }
 
         unsafe private global::ITormeraManager *_pTormeraManager;

@@ -26,7 +26,7 @@ namespace Capture
 
         void disposeManaged()
         {
-            ((IDisposable)this).Dispose();
+            Dispose();
         }
 
 		public virtual string Version { 
